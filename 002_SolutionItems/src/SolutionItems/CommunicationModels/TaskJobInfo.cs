@@ -1,0 +1,9 @@
+namespace ConverterCommunicationModels
+{
+    public class TaskJobInfo
+    {
+        public string Name { get; set; }
+
+        public int? Progress { get; set; }
+    }
+}
