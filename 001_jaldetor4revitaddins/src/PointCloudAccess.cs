@@ -29,9 +29,10 @@ public class PointCloudQueryFilterAdapter : CLI.IPointFilter
 
     public bool TestPoint(CLI.Vector3 pos)
     {
-        _cloudPoint.X = (float)(pos.X + _offset.X);
-        _cloudPoint.Y = (float)(pos.Y + _offset.Y);
-        _cloudPoint.Z = (float)(pos.Z + _offset.Z);
+        var p = (pos + _offset).ToXYZ();
+        _cloudPoint.X = (float)p.X;
+        _cloudPoint.Y = (float)p.Y;
+        _cloudPoint.Z = (float)p.Z;
         return _filter.TestPoint(_cloudPoint);
     }
 }
@@ -110,7 +111,7 @@ public class PointStreamAccess : IPointCloudAccess
             {
                 return new PointStreamIterator(m_pointcloud, m_pointcloud.referencePosition(), rFilter, density);
             }
-            else if (PointStreamApp.Instance.LicensedProduct.LicenseValid != LicensedProduct.LicenseStatus.Valid)
+            else if (PointStreamApp.Instance.LicensedProduct.LicenseValid != CLI.LicenseCheckResult.OK)
             {
                 return new PointStreamIterator(m_pointcloud, m_pointcloud.referencePosition(), rFilter, 0);
             }
@@ -137,7 +138,7 @@ public class PointStreamAccess : IPointCloudAccess
             {
                 return new PointStreamIterator(m_pointcloud, m_pointcloud.referencePosition(), rFilter, PointStreamAccessMaxLevel);
             }
-            else if (PointStreamApp.Instance.LicensedProduct.LicenseValid != LicensedProduct.LicenseStatus.Valid)
+            else if (PointStreamApp.Instance.LicensedProduct.LicenseValid != CLI.LicenseCheckResult.OK)
             {
                 return new PointStreamIterator(m_pointcloud, m_pointcloud.referencePosition(), rFilter, 0);
             }

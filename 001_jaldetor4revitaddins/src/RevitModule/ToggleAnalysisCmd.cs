@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -23,9 +24,8 @@ internal class ToggleAnalysisCmd : IExternalCommand
         return Result.Failed;
       }
 
-      var docData = PointStreamApp.Instance.m_docData[doc];
-      if (docData == null) return Result.Failed;
-      var renderer = docData.m_viewRendererCollection.m_viewRendererDict[doc.ActiveView.Id]?.m_renderer;
+      if (!PointStreamApp.Instance.m_docData.TryGetValue(doc, out var docData)) return Result.Failed;
+      var renderer = docData.m_viewRendererCollection.m_viewRendererDict.GetValueOrDefault(doc.ActiveView.Id)?.m_renderer;
       if (renderer == null) return Result.Failed;
       if (renderer is not PointCloudRenderer) return Result.Failed;
       var pcr = renderer as PointCloudRenderer;

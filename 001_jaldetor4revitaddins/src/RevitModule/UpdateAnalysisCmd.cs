@@ -35,9 +35,8 @@ internal class UpdateAnalysisCmd : IExternalCommand
         return Result.Failed;
       }
 
-      var docData = PointStreamApp.Instance.m_docData[doc];
-      if (docData == null) return Result.Failed;
-      var renderer = docData.m_viewRendererCollection.m_viewRendererDict[doc.ActiveView.Id]?.m_renderer;
+      if (!PointStreamApp.Instance.m_docData.TryGetValue(doc, out var docData)) return Result.Failed;
+      var renderer = docData.m_viewRendererCollection.m_viewRendererDict.GetValueOrDefault(doc.ActiveView.Id)?.m_renderer;
       if (renderer == null) return Result.Failed;
       if (renderer is not PointCloudRenderer) return Result.Failed;
       var pcr = renderer as PointCloudRenderer;
@@ -98,7 +97,7 @@ internal class UpdateAnalysisCmd : IExternalCommand
       
       sw.Stop();
 
-      TriangleMesh mesh = new TriangleMesh(_vertices.SelectMany(p => new float[] { (float)p.X, (float)p.Y, (float)p.Z }).ToArray(),_indices.ToArray());
+      TriangleMesh mesh = new TriangleMesh(_vertices.Select(p => p.ToVector3()).SelectMany(p => new float[] { (float)p.X, (float)p.Y, (float)p.Z }).ToArray(),_indices.ToArray());
 
       return mesh;
     }

@@ -6,7 +6,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using UIComponents;
-using CLI = Quabevel.PanoramaIO;
 
 namespace PointStreamRevit
 {
@@ -152,19 +151,6 @@ namespace PointStreamRevit
 			return $"{baseName} {guid.ToString()}";
 		}
 
-		private IEnumerable<ElementId> GetHiddenPanoCamInstances(Document doc, View view)
-		{
-			DocumentUtils docUtils = new DocumentUtils(doc);
-			FamilySymbol panoCamSymbol = docUtils.GetFamilySymbol(Globals.PanoCamFamilySymbolName);
-			if (panoCamSymbol == null)
-				return Enumerable.Empty<ElementId>();
-
-			return from el in new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance))
-				   let symbol = (el as FamilyInstance).Symbol
-				   where symbol.Id == panoCamSymbol.Id && el.IsHidden(view)
-				   select el.Id;
-		}
-
 		private static void RaiseFailedOpenFileError(string panoPath)
 		{
 			TaskDialog failedOpeningFileDialog = new TaskDialog("Panoramic image not found");
@@ -172,6 +158,32 @@ namespace PointStreamRevit
 			failedOpeningFileDialog.MainContent = "Please make sure, that the project exists and the location is accessible. The data reference will be kept in the Revit document. When the source is available again, please re-open the Revit document.";
 			failedOpeningFileDialog.CommonButtons = TaskDialogCommonButtons.Ok;
 			failedOpeningFileDialog.Show();
+		}
+	}
+
+	/// <summary>
+	/// The panorama symbols (instances of the PanoCam family symbol) of a document.
+	/// </summary>
+	internal class EnumeratePanoCamFamilySymbols
+	{
+		private readonly Document m_doc;
+
+		public EnumeratePanoCamFamilySymbols(Document doc)
+		{
+			m_doc = doc;
+		}
+
+		public IEnumerable<Element> All()
+		{
+			DocumentUtils docUtils = new DocumentUtils(m_doc);
+			FamilySymbol panoCamSymbol = docUtils.GetFamilySymbol(Globals.PanoCamFamilySymbolName);
+			if (panoCamSymbol == null)
+				return Enumerable.Empty<Element>();
+
+			return from el in new FilteredElementCollector(m_doc).OfClass(typeof(FamilyInstance))
+				   let symbol = (el as FamilyInstance).Symbol
+				   where symbol.Id == panoCamSymbol.Id
+				   select el;
 		}
 	}
 

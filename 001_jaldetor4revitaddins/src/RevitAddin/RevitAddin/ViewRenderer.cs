@@ -8,27 +8,27 @@ namespace PointStreamRevit
 {
 	public class ViewRenderer
 	{
-		public Dictionary<Autodesk.Revit.DB.ElementId, Quabevel.PanoramaIO.Pointcloud> m_addedPointCloudInstanceIds;
+		public Dictionary<Autodesk.Revit.DB.ElementId, CLI.Pointcloud> m_addedPointCloudInstanceIds;
 		public RevitRenderServer m_revitRenderServer;
-		public Quabevel.PanoramaIO.IRenderer m_renderer;
+		public CLI.IRenderer m_renderer;
 		private RevitHookTest.InputHookHelper m_inputHookHelper;
 
-		public ViewRenderer(Quabevel.PanoramaIO.IRenderer renderer, RevitRenderServer drawingServer)
+		public ViewRenderer(CLI.IRenderer renderer, RevitRenderServer drawingServer)
 		{
 			m_renderer = renderer;
 			m_revitRenderServer = drawingServer;
-			m_addedPointCloudInstanceIds = new Dictionary<ElementId, Quabevel.PanoramaIO.Pointcloud>();
+			m_addedPointCloudInstanceIds = new Dictionary<ElementId, CLI.Pointcloud>();
 		}
 
 		public void SetTransformPointcloud(ElementId pointCloudInstanceId, Transform transform)
 		{
-			if (m_renderer is Quabevel.PanoramaIO.PanoRenderer)
+			if (m_renderer is CLI.PanoRenderer)
 			{
 				m_revitRenderServer.SetTransform(transform);
 			}
-			else if (m_renderer is Quabevel.PanoramaIO.PointCloudRenderer)
+			else if (m_renderer is CLI.PointCloudRenderer)
 			{
-				Quabevel.PanoramaIO.PointCloudRenderer rndr = m_renderer as Quabevel.PanoramaIO.PointCloudRenderer;
+				CLI.PointCloudRenderer rndr = m_renderer as CLI.PointCloudRenderer;
 				if (!m_addedPointCloudInstanceIds.TryGetValue(pointCloudInstanceId, out var pointCloud))
 					return;
 				Transform trns = Transform.CreateTranslation(pointCloud.referencePosition().ToXYZ());
@@ -40,7 +40,7 @@ namespace PointStreamRevit
 
 		public void RemoveAllPointclouds()
 		{
-			if (!(m_renderer is Quabevel.PanoramaIO.PointCloudRenderer pointcloudRenderer))
+			if (!(m_renderer is CLI.PointCloudRenderer pointcloudRenderer))
 				return;
 			pointcloudRenderer.removeAll();
 			m_addedPointCloudInstanceIds.Clear();
@@ -48,7 +48,7 @@ namespace PointStreamRevit
 		public void RemovePointcloud(ElementId elementId, out string? pointcloudname)
 		{
 			pointcloudname = null;
-			if (!(m_renderer is Quabevel.PanoramaIO.PointCloudRenderer pointcloudRenderer))
+			if (!(m_renderer is CLI.PointCloudRenderer pointcloudRenderer))
 				return;
 			if (!m_addedPointCloudInstanceIds.ContainsKey(elementId))
 				return;
@@ -57,9 +57,9 @@ namespace PointStreamRevit
 			m_addedPointCloudInstanceIds.Remove(elementId);
 		}
 
-		public void AddPointcloud(Quabevel.PanoramaIO.Pointcloud pointcloud, Transform transform, ElementId pointCloudInstanceId)
+		public void AddPointcloud(CLI.Pointcloud pointcloud, Transform transform, ElementId pointCloudInstanceId)
 		{
-			if (!(m_renderer is Quabevel.PanoramaIO.PointCloudRenderer renderer))
+			if (!(m_renderer is CLI.PointCloudRenderer renderer))
 				return;
 			if (m_addedPointCloudInstanceIds.ContainsKey(pointCloudInstanceId))
 				return;

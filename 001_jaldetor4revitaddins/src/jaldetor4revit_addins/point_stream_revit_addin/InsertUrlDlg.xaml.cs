@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using UIComponents;
-using UIComponents.MainWindowActions;
 using UIComponents.ProjectSources;
 
 namespace PointStreamRevit
@@ -58,56 +57,28 @@ namespace PointStreamRevit
 
         private async void InsertPointCloudUrl(object sender, InsertMode mode)
         {
-            if (string.IsNullOrEmpty(Url))
-            {
-                HasError = true;
-                ErrorMessage = "Please enter a URL";
-                return;
-            }
-
-            // trim defined suffixes from the url
-            var suffixesToTrim = new[]
-            {
-                "/metadata.json",  // for direct reference
-                "/octree.bin",     // for direct reference
-                "/hierarchy.bin"   // for direct references
-            };
-
-            Uri uriResult;
-            var hasValidUrl = Uri.TryCreate(Url, UriKind.Absolute, out uriResult) && (uriResult.Scheme == Uri.UriSchemeHttp || uriResult.Scheme == Uri.UriSchemeHttps);
-            if (hasValidUrl)
-            {
-                var match = suffixesToTrim.FirstOrDefault(suffix => Url.EndsWith(suffix, StringComparison.OrdinalIgnoreCase));
-                if (match != null)
-                {
-                    Url = Url.Substring(0, Url.Length - match.Length);
-                }
-            }
-            else
-            {
-                HasError = true;
-                ErrorMessage = "Please enter a valid URL";
-                return;
-            }
+            // trims the defined suffixes from the url, fetches the model and lets the user log in where needed
+            var insertUrlService = new InsertUrlService();
 
             IsProcessing = true;
-
-            Source = ProjectSourcesManager.Instance.GetTransientSource("Http");
             try
             {
-                Model = await Source.FetchSingleModel(Url.TrimEnd('/'));
-            }
-            catch (Exception ex)
-            {
-                HasError = true;
-                ErrorMessage = ex.Message;
-                return;
+                bool success = await insertUrlService.PrepareInsertAsync(Url, System.Threading.CancellationToken.None, false);
+                if (!success)
+                {
+                    HasError = true;
+                    ErrorMessage = insertUrlService.ErrorMessage;
+                    return;
+                }
             }
             // Hide loading, show button
             finally
             {
                 IsProcessing = false;
             }
+
+            Source = insertUrlService.Source;
+            Model = insertUrlService.Model;
 
             // Close the dialog with a result
             InsertResult = new InsertResultType
@@ -137,22 +108,22 @@ namespace PointStreamRevit
 
         private void InsertCenter2Center_Click(object sender, RoutedEventArgs e)
         {
-            InsertPointCloudUrl(sender, InsertMode.Center2Center);
+            InsertPointCloudUrl(sender, InsertMode.CenterToCenter);
         }
 
         private void InsertOriginToOrigin_Click(object sender, RoutedEventArgs e)
         {
-            InsertPointCloudUrl(sender, InsertMode.OriginToOrigin);
+            InsertPointCloudUrl(sender, InsertMode.OriginToInternalOrigin);
         }
 
         private void InsertBySharedCoordinates_Click(object sender, RoutedEventArgs e)
         {
-            InsertPointCloudUrl(sender, InsertMode.SharedCoordinates);
+            InsertPointCloudUrl(sender, InsertMode.BySharedCoordinates);
         }
 
         private void InsertOriginToLastPlaced_Click(object sender, RoutedEventArgs e)
         {
-            InsertPointCloudUrl(sender, InsertMode.GeoOriginToLastPlaced);
+            InsertPointCloudUrl(sender, InsertMode.OriginToLastPlaced);
         }
     }
 }

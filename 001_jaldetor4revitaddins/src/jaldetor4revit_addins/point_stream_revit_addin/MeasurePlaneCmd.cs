@@ -52,6 +52,8 @@ class MeasurePlaneCmd : IExternalCommand
 																 1.5F);
 					notification.Show();
 					Failures[reason] = Failures.GetValueOrDefault(reason, 0) + 1;
+
+					if (!pickResult.CanRetry) return Result.Failed;
 				}
 				else
 				{
@@ -66,14 +68,14 @@ class MeasurePlaneCmd : IExternalCommand
 		}
 	}
 
-	private SketchPlane CreateSketchPlaneFromPlane(Document doc, Plane fittedPlane)
+	private SketchPlane CreateSketchPlaneFromPlane(Document doc, CLI.Plane fittedPlane)
 	{
 		using (var trans = new Transaction(doc, "Create SketchPlane from Plane"))
 		{
 			trans.Start();
 
 			// convert to Revit XYZ vectors
-			XYZ normal = fittedPlane.mNormal.ToXYZ();
+			XYZ normal = new XYZ(fittedPlane.mNormal.X, fittedPlane.mNormal.Y, fittedPlane.mNormal.Z).Normalize();
 			XYZ origin = fittedPlane.mOrigin.ToXYZ();
 
 			// create a consistent X-axis
@@ -90,7 +92,7 @@ class MeasurePlaneCmd : IExternalCommand
 			// complete the orthogonal basis
 			var yAxis = normal.CrossProduct(xAxis).Normalize();
 
-			Plane plane = Plane.CreateByOriginAndBasis(origin, xAxis, yAxis);
+			Autodesk.Revit.DB.Plane plane = Autodesk.Revit.DB.Plane.CreateByOriginAndBasis(origin, xAxis, yAxis);
 			var sketchPlane = SketchPlane.Create(doc, plane);
 			doc.ActiveView.SketchPlane = sketchPlane;
 			doc.ActiveView.ShowActiveWorkPlane();

@@ -10,7 +10,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using UIComponents.Properties;
 using UIComponents;
-using UIComponents.MainWindowActions;
 using UIComponents.ProjectSources;
 
 namespace PointStreamRevit
@@ -95,7 +94,7 @@ namespace PointStreamRevit
             System.Reflection.Assembly.Load("ModernWpf");
             System.Reflection.Assembly.Load("ModernWpf.Controls");
 
-            Quabevel.EnvConfig.SetProduct(Quabevel.EnvConfig.ProductType.Revit);
+            Quabevel.EnvConfig.SetProduct(Quabevel.EnvConfig.ProductType.QuabevelForRevit);
             Quabevel.Debugging.UpdateLogState();
 
             m_renderSettingsViewModel = new RenderSettingsViewModel();
@@ -152,7 +151,8 @@ namespace PointStreamRevit
                 LargeImage = ResourceHelper.LoadBitmapFromResource("icons/insert-point-cloud-url-light-32.png", System.Reflection.Assembly.GetExecutingAssembly()),
                 Image = ResourceHelper.LoadBitmapFromResource("icons/insert-point-cloud-url-light-16.png", System.Reflection.Assembly.GetExecutingAssembly()),
                 ToolTip = "Quick insert from a public URL",
-                LongDescription = "Inserts point cloud data from a publicly accessible URL by specifying a remote data folder. This tool is designed for self-hosted cloud platforms and third-party services that cannot be set up as a direct source in Quabevel for Revit and do not require authentication."
+                LongDescription = "Inserts point cloud data from a publicly accessible URL by specifying a remote data folder. This tool is designed for self-hosted cloud platforms and third-party services that cannot be set up as a direct source in Quabevel for Revit and do not require authentication.",
+                AvailabilityClassName = typeof(ProjectOnlyAvailability).FullName
             };
             sourceBtnData.SetContextualHelp(CreateHelp("InsertPointCloudUrl"));
 
@@ -344,8 +344,8 @@ namespace PointStreamRevit
             application.ControlledApplication.DocumentSaving += new EventHandler<Autodesk.Revit.DB.Events.DocumentSavingEventArgs>(OnDocumentSaving);
             application.ControlledApplication.DocumentSavingAs += new EventHandler<Autodesk.Revit.DB.Events.DocumentSavingAsEventArgs>(OnDocumentSavingAs);
 
-            m_panoCamUpdater = new PanoCamUpdater(application.ActiveAddInId);
             ElementClassFilter f = new ElementClassFilter(typeof(PointCloudInstance));
+            m_panoCamUpdater = new PanoCamUpdater(application.ActiveAddInId, f);
 
             m_viewEvents = new ViewEvents();
 
@@ -955,7 +955,7 @@ namespace PointStreamRevit
                     var insertMode = item.Mode;
 
                     string pointCloudPath = ProjectSourcesManager.ConstructPath(pointCloudModel, source);
-                    string displayName = DocumentUtils.CreateUniqueName($"{pointCloudModel.Name}{(pointCloudModel.InternalName != null ? $" ({pointCloudModel.InternalName})" : "")}", assignedNames).Replace('/', '-');
+                    string displayName = DocumentUtils.CreateUniqueName($"{pointCloudModel.Name}{(pointCloudModel.InternalName != null ? $" ({pointCloudModel.InternalName})" : "")}".Replace('/', '-'), assignedNames);
 
                     // create psz type
                     var pointCloudType = PointCloudType.Create(doc, PointStreamRevit.PointStreamEngine.EngineIdentifier, displayName);
@@ -994,13 +994,13 @@ namespace PointStreamRevit
 
                     switch (insertMode)
                     {
-                        case InsertMode.Standard:
+                        case InsertMode.OriginToInternalOrigin:
                             {
                                 // nothing to do
                             }
                             break;
 
-                        case InsertMode.FitInModel:
+                        case InsertMode.CenterToCenter:
                             {
                                 var extents = GetModelExtents(doc);
                                 var modelCenter = XYZ.Zero;
@@ -1010,7 +1010,7 @@ namespace PointStreamRevit
                             }
                             break;
 
-                        case InsertMode.ProjectToInternal:
+                        case InsertMode.BySharedCoordinates:
                             {
                                 BasePoint surveyPoint = BasePoint.GetSurveyPoint(doc);
                                 BasePoint projectPoint = BasePoint.GetProjectBasePoint(doc);
@@ -1036,7 +1036,7 @@ namespace PointStreamRevit
                             }
                             break;
 
-                        case InsertMode.AlignToLast:
+                        case InsertMode.OriginToLastPlaced:
                             {
                                 var pointClouds = new FilteredElementCollector(doc)
                                 .OfClass(typeof(PointCloudInstance))
@@ -1045,7 +1045,7 @@ namespace PointStreamRevit
                                 if (pointClouds.Any())
                                 {
                                     var lastPointCloud = pointClouds.Last();
-                                    Transform lastReference = lastPointCloud.GetReferenceTransform();
+                                    Transform lastReference = PointCloudUtils.GetReferenceTransform(lastPointCloud);
                                     Transform lastTransform = lastPointCloud.GetTransform();
 
                                     // Transform layout: l = new transform (unknown), u = user transform (unknown), i = identity, t = last transform (ok), r = last reference (ok)
@@ -1082,7 +1082,7 @@ namespace PointStreamRevit
 
                     pointCloudInstance.Pinned = true;
 
-                    InsertPanos(pointCloudModel.InternalName, doc, pointCloudInstance.Id);
+                    InsertPanos(pointCloudPath, doc, pointCloudInstance.Id);
                 }
 
                 transaction.Commit();
@@ -1096,7 +1096,7 @@ namespace PointStreamRevit
             {
                 Transform pointCloudInstanceTransform = (document.GetElement(pointCloudInstanceId) as PointCloudInstance).GetTransform();
 
-                (var pointCloudModel, var projectSource) = ModelDataInteractive.Get(identifier);
+                (var pointCloudModel, var projectSource, _) = ModelDataInteractive.Get(identifier);
 
                 if (pointCloudModel == null)
                     throw new ArgumentNullException("pc", "point cloud must not be null");
@@ -1116,7 +1116,7 @@ namespace PointStreamRevit
                 foreach (var pano in pointCloudModel.PanoramaImages)
                 {
                     // positions of the uniformly faced panoramas are stored in meter. Hence, we have to scale the points to "base feet"
-                    var panoramaPositionMeter = pano.Position * Globals.ScaleMetersToFeet;
+                    var panoramaPositionMeter = pano.Position;
                     var panoramaPositionFeet = pointCloudInstanceTransform.OfPoint(panoramaPositionMeter.ToXYZ());
 
                     symbol.Activate();
@@ -1195,7 +1195,7 @@ namespace PointStreamRevit
             {
                 pair.Value.RemovePointcloud(elementId, out string prettyName);
                 if (prettyName != null)
-                    m_docData[doc]?.m_renderSettings[pair.Key]?.RemovePointcloud(prettyName);
+                    m_docData[doc].m_renderSettings.GetValueOrDefault(pair.Key)?.RemovePointcloud(prettyName);
             }
         }
 
@@ -1224,12 +1224,10 @@ namespace PointStreamRevit
 
             PointStreamAccess access = PointStreamEngine.AccessObjects[pointCloudInstance.Name];
 
-            if (m_licensedProduct.LicenseValid == CLI.LicenseCheckResult.Successful)
+            if (m_licensedProduct.LicenseValid == CLI.LicenseCheckResult.OK)
             {
-                RenderSettings renderSettings = m_docData[doc].m_renderSettings[viewId];
-
                 ViewRenderer viewRenderer;
-                if (m_docData[doc].m_viewRendererCollection.m_viewRendererDict.TryGetValue(viewId, out viewRenderer))
+                if (m_docData[doc].m_renderSettings.TryGetValue(viewId, out RenderSettings renderSettings) && m_docData[doc].m_viewRendererCollection.m_viewRendererDict.TryGetValue(viewId, out viewRenderer))
                 {
                     Transform trafo = pointCloudInstance.GetTotalTransform();
                     var pointcloud = access.CreatePointcloud(pc, source);

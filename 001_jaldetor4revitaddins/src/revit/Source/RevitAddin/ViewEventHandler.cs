@@ -19,8 +19,7 @@ namespace PointStreamRevit
 		{
 			if (m_currentDocument != null && m_viewId != null)
 			{
-				DocumentData docData = PointStreamApp.Instance.m_docData[m_currentDocument];
-				if (docData != null)
+				if (PointStreamApp.Instance.m_docData.TryGetValue(m_currentDocument, out DocumentData docData))
 				{
 					docData.ViewClosing(m_viewId);
 					return;
@@ -70,7 +69,7 @@ namespace PointStreamRevit
 		}
 		public void RegisterEvents(Document doc, ElementId observedViewId)
 		{
-			MainWindow mainWin = MainWindow.getMainWnd();
+			UIFramework.MainWindow mainWin = UIFramework.MainWindow.getMainWnd();
 			if (mainWin != null)
 			{
 				List<MFCMDIChildFrameControl> viewCollection = mainWin.getAllViews();
@@ -127,8 +126,7 @@ namespace PointStreamRevit
 		{
 			if (m_currentDocument != null && m_viewId != null)
 			{
-				DocumentData docData = PointStreamApp.Instance.m_docData[m_currentDocument];
-				if (docData != null)
+				if (PointStreamApp.Instance.m_docData.TryGetValue(m_currentDocument, out DocumentData docData))
 				{
 					docData.ViewLoaded(m_viewId, app);
 					return;
