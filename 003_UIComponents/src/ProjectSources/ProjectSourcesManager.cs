@@ -214,7 +214,7 @@ namespace UIComponents.ProjectSources
         {
             List<string> supportedSources;
 
-            if (EnvConfig.Product == EnvConfig.ProductType.ConvertTomato)
+            if (EnvConfig.Product == EnvConfig.ProductType.QuabevelProcessor)
             {
                 supportedSources = new List<string> { "NavVis" };
             }

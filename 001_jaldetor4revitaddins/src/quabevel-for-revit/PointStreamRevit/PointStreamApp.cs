@@ -95,7 +95,7 @@ namespace PointStreamRevit
             System.Reflection.Assembly.Load("ModernWpf");
             System.Reflection.Assembly.Load("ModernWpf.Controls");
 
-            Quabevel.EnvConfig.SetProduct(Quabevel.EnvConfig.ProductType.Revit);
+            Quabevel.EnvConfig.SetProduct(Quabevel.EnvConfig.ProductType.QuabevelForRevit);
             Quabevel.Debugging.UpdateLogState();
 
             m_renderSettingsViewModel = new RenderSettingsViewModel();

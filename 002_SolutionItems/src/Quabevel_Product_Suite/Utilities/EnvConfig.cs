@@ -12,7 +12,8 @@ namespace Quabevel
             QstreamForRevit,
             QuabevelForRhino,
             QuabevelTest,
-            QuabevelProcessor
+            QuabevelProcessor,
+            PointSharePlus
         };
 
         private static string _productName;
@@ -21,7 +22,7 @@ namespace Quabevel
 
         // This is where all settings will bet stored
         public static readonly string SettingsName = "QuabevelForRevit";
-        public static readonly string SettingsBase = Path.Combine(Environment.ExpandEnvironmentVariables("%localappdata%"), SettingsName);
+        public static readonly string SettingsBase = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), SettingsName);
         public static readonly string SettingsFilePath = Path.Combine(SettingsBase, "userconfig.json");
 
         public static string ProductName { get => _productName ?? throw new Exception("Product name not defined"); }
@@ -54,6 +55,10 @@ namespace Quabevel
                     break;
                 case ProductType.QuabevelProcessor:
                     _productName = "Quabevel Convert";
+                    _productHost = "";
+                    break;
+                case ProductType.PointSharePlus:
+                    _productName = "PointShare Plus";
                     _productHost = "";
                     break;
                 case ProductType.Unknown:

@@ -22,7 +22,8 @@ namespace ConverterCommunicationModels
             Cancelling,
             Canceled,
             Stalled,
-            Done
+            Done,
+            Validation
         }
 
         public string Id { get; set; } = "";

@@ -230,7 +230,7 @@ namespace UIComponents
 
 		private async Task InsertPointClouds(List<InsertResultType> pointClouds)
 		{
-			if (Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.Product1 || Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.Product2)
+			if (Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.QuabevelForRevit || Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.QstreamForRevit)
 				if (!_dialogService.RequestLicenseCheck()) return;
 
 			TrackedEventsUIC.PointCloudsInserted(pointClouds);

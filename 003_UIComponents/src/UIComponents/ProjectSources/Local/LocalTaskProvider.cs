@@ -96,20 +96,19 @@ namespace UIComponents.ProjectSources.Local
             switch (code)
             {
                 case TaskItem.StatusCode.Pending:
-                case TaskItem.StatusCode.PendingInQueue:
                     pc.State = PointCloudModel.ModelState.Pending;
                     break;
-                case TaskItem.StatusCode.Conversion:
+                case TaskItem.StatusCode.Processing:
                 case TaskItem.StatusCode.Validation:
                     pc.State = PointCloudModel.ModelState.Processing;
                     break;
-                case TaskItem.StatusCode.Cancelled:
+                case TaskItem.StatusCode.Canceled:
                     pc.State = PointCloudModel.ModelState.Canceled;
                     break;
                 case TaskItem.StatusCode.Cancelling:
                     pc.State = PointCloudModel.ModelState.Cancelling;
                     break;
-                case TaskItem.StatusCode.Failed:
+                case TaskItem.StatusCode.Error:
                     pc.State = PointCloudModel.ModelState.Error;
                     break;
                 case TaskItem.StatusCode.Stalled:
@@ -124,7 +123,7 @@ namespace UIComponents.ProjectSources.Local
             if (task == null || task.StartDate != default(DateTime)) pc.ProcessingStartDate = task?.StartDate ?? default(DateTime);
             pc.TaskCompletion = info.PercentDone;
             UpdateTaskProgressDetails(pc, info.Jobs, info.CurrentJobIndex, info.CurrentStepName);
-            if (info.Status == TaskItem.StatusCode.Failed)
+            if (info.Status == TaskItem.StatusCode.Error)
             {
                 if (task != null)
                 {
@@ -146,7 +145,7 @@ namespace UIComponents.ProjectSources.Local
             UpdateTaskProgressDetails(pc, task.Jobs, task.CurrentJobIndex, task.CurrentStepName);
             UpdateStatus(pc, task.Status);
             UpdateProcessingElapsed(pc, DateTime.Now);
-            if (task.Status == TaskItem.StatusCode.Failed)
+            if (task.Status == TaskItem.StatusCode.Error)
             {
                 pc.Error = (CLI.ConverterResult)task.ResultCode;
                 pc.TaskFailedReason = task.FailedReason;

@@ -187,16 +187,16 @@ namespace UIComponents
         }
 
         
-        public Visibility RequestTrialVisibility => Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.RevitStream
+        public Visibility RequestTrialVisibility => Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.QstreamForRevit
             ? Visibility.Collapsed
             : Visibility.Visible;
         
-        public Visibility OrderVisibility => Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.RevitStream
+        public Visibility OrderVisibility => Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.QstreamForRevit
             ? Visibility.Collapsed
             : Visibility.Visible;
             
             
-        public Visibility ManageBillingVisibility => Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.RevitStream
+        public Visibility ManageBillingVisibility => Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.QstreamForRevit
             ? Visibility.Collapsed
             : Visibility.Visible;
             
@@ -271,13 +271,13 @@ namespace UIComponents
             
             Quabevel.EnvConfig.ProductType product = Quabevel.EnvConfig.Product;
             
-            setVisibility(this.LicenseOptionItem, product == Quabevel.EnvConfig.ProductType.RevitOnline || product == Quabevel.EnvConfig.ProductType.RevitStream);
-            setVisibility(this.UpdateOptionItem, product == Quabevel.EnvConfig.ProductType.RevitOnline || product == Quabevel.EnvConfig.ProductType.RevitStream);
-            setVisibility(this.ConverterOptionItem, product != Quabevel.EnvConfig.ProductType.RevitStream);
+            setVisibility(this.LicenseOptionItem, product == Quabevel.EnvConfig.ProductType.QuabevelForRevit || product == Quabevel.EnvConfig.ProductType.QstreamForRevit);
+            setVisibility(this.UpdateOptionItem, product == Quabevel.EnvConfig.ProductType.QuabevelForRevit || product == Quabevel.EnvConfig.ProductType.QstreamForRevit);
+            setVisibility(this.ConverterOptionItem, product != Quabevel.EnvConfig.ProductType.QstreamForRevit);
             DownloadUrl = Quabevel.EnvConfig.Product switch
             {
-                Quabevel.EnvConfig.ProductType.RevitOnline => "https://vendor.example/Download",
-                Quabevel.EnvConfig.ProductType.RevitStream => "https://vendor.example/release/QStream/",
+                Quabevel.EnvConfig.ProductType.QuabevelForRevit => "https://vendor.example/Download",
+                Quabevel.EnvConfig.ProductType.QstreamForRevit => "https://vendor.example/release/QStream/",
                 _ => "https://vendor.example/Download"
             };
         }
