@@ -54,4 +54,3 @@ namespace CLI
         }
     }
 }
-namespace CLI { public enum LogLevel { Trace = 0, Debug, Info, Warn, Error, Critical, Off } } // TEMP until the cli helper lands Enums.cs
