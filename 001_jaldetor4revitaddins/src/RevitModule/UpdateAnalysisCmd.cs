@@ -155,9 +155,9 @@ internal class UpdateAnalysisCmd : IExternalCommand
       {
         MeshTriangle triangle = mesh.get_Triangle((int)i);
 
-        _indices.Add(numVertices + triangle.get_Index(0));
-        _indices.Add(numVertices + triangle.get_Index(1));
-        _indices.Add(numVertices + triangle.get_Index(2));
+        _indices.Add(numVertices + (int)triangle.get_Index(0));
+        _indices.Add(numVertices + (int)triangle.get_Index(1));
+        _indices.Add(numVertices + (int)triangle.get_Index(2));
         
         TriangleCount++;
       }

@@ -9,6 +9,7 @@ using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using UIComponents.Properties;
+using Settings = UIComponents.Properties.Settings;
 using UIComponents;
 using UIComponents.MainWindowActions;
 using UIComponents.ProjectSources;
@@ -396,14 +397,14 @@ namespace PointStreamRevit
         {
             switch (quality)
             {
-                case PDFExportQualityType.DPI_72: return 72;
-                case PDFExportQualityType.DPI_144: return 144;
-                case PDFExportQualityType.DPI_300: return 300;
-                case PDFExportQualityType.DPI_600: return 600;
-                case PDFExportQualityType.DPI_1200: return 1200;
-                case PDFExportQualityType.DPI_2400: return 2400;
-                case PDFExportQualityType.DPI_3600: return 3600;
-                case PDFExportQualityType.DPI_4000: return 4000;
+                case PDFExportQualityType.DPI72: return 72;
+                case PDFExportQualityType.DPI144: return 144;
+                case PDFExportQualityType.DPI300: return 300;
+                case PDFExportQualityType.DPI600: return 600;
+                case PDFExportQualityType.DPI1200: return 1200;
+                case PDFExportQualityType.DPI2400: return 2400;
+                case PDFExportQualityType.DPI3600: return 3600;
+                case PDFExportQualityType.DPI4000: return 4000;
                 default: return 96;
             }
         }
