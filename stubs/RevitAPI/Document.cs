@@ -136,6 +136,7 @@ namespace Autodesk.Revit.DB
 
         public TransactionStatus Commit()
         {
+            UpdaterRegistry.Run(m_document, m_deleted.ToList());
             End(TransactionStatus.Committed);
             var added = m_added.Select(e => e.Id).ToList();
             var deleted = m_deleted.Select(e => e.Id).ToList();
