@@ -194,6 +194,9 @@ public partial class MainWindow : Window
 
     void Update(float deltaX, float deltaY)
     {
+        if (_renderer == null)
+            return;
+
         if(isRotateActive)
             Rotate(deltaX, deltaY); 
         else

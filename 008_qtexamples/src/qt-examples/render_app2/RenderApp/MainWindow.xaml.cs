@@ -372,6 +372,8 @@ public partial class MainWindow : Window
 
     private void Update(float deltaX, float deltaY)
     {
+        if (_renderer == null)
+            return;
         switch (_movement)
         {
             case Movement.Pan:
