@@ -185,13 +185,15 @@ namespace UIComponents.ProjectSources
             string content = File.ReadAllText(SourceSettingsFilePath);
             List<ConfigEntry> transients = JsonConvert.DeserializeObject<List<ConfigEntry>>(content);
 
-            Sources = new ObservableCollection<ProjectSource>(transients.Select(e =>
+            Sources.Clear();
+            foreach (ProjectSource source in transients.Select(e =>
             {
                 ProjectSource target = CreateByConfigType(e.Type);
                 target.Uuid = e.Uuid;
                 target.DeserializeConfigFromJson(e.Config);
                 return target;
-            }).ToList());
+            }).ToList())
+                Sources.Add(source);
 
             RemoveUnsupportedSources();
 
@@ -243,7 +245,7 @@ namespace UIComponents.ProjectSources
 
             ProjectSourceLocal source = new ProjectSourceLocal();
             source.Uuid = Guid.NewGuid().ToString();
-            source.UpdateConfig(UIComponents.Properties.Settings.Default.PointCloudsPath, save: true);
+            source.UpdateConfig(UIComponents.Properties.Settings.Default.PointCloudsPath, canAdd: true);
             Sources.Add(source);
             return true;
         }

@@ -41,7 +41,7 @@ namespace UIComponents.InsertFolderDialogTypes {
         #region Properties
 
         public ProjectFolderModel Folder { get; set; }
-        public ObservableCollection<ElementInsertModel> Children { get; set; }
+        public ObservableCollection<ElementInsertModel> Children { get; set; } = new ObservableCollection<ElementInsertModel>();
 
         #endregion
     }

@@ -110,7 +110,7 @@ namespace UIComponents
 
 		private async void OnSourcesChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
-			if (Sources.Any())
+			if (Sources.Any() || e.OldItems != null)
 			{
 				if (e.OldItems != null)
 				{
@@ -133,7 +133,7 @@ namespace UIComponents
 				}
 
 				if (e.OldItems != null && (e.OldItems.Contains(SelectedSource) || SelectedSource == null))
-					this.SelectedSource = Sources.Last();
+					this.SelectedSource = Sources.LastOrDefault();
 
 				if (e.NewItems != null)
 				{
@@ -243,7 +243,7 @@ namespace UIComponents
 			}
 
 			foreach (var elem in pointClouds)
-				await elem.Source.CompletePointCloud(elem.PointCloud, false);
+				if (await elem.Source.CompletePointCloud(elem.PointCloud, false) == null) { _dialogService.RaiseInvalidPointCloudsInfo(new List<PointCloudModel> { elem.PointCloud }); return; }
 			
 			Result = pointClouds;
 			_dialogService.RequestClose(true);
@@ -323,10 +323,11 @@ namespace UIComponents
 		private async Task CreatePointCloud()
 		{
 			var localSource = SelectedSource as ProjectSourceLocal;
+			if (SelectedSource is not IExtensibleProjectSource extensible || !SelectedSource.CanAdd) return;
 			var result = _dialogService.RequestNewPointCloud(SelectedSource);
 			if (result == null) return;
 			TrackedEventsUIC.PointCloudStartConvert(result);
-			bool success = await (SelectedSource as IExtensibleProjectSource).AddPointCloud(result);
+			bool success = await extensible.AddPointCloud(result);
 			if (!success) _dialogService.RaiseAddPointCloudUnsuccessful();
 		}
 

@@ -51,7 +51,7 @@ namespace UIComponents.Dialogs
         }
         
         public IRelayCommand SaveCurrentCommand =>
-            _saveCurrentCommand ??= new RelayCommand(SaveCurrent, CanExecuteSaveCurrent);
+            _saveCurrentCommand ??= new CommunityToolkit.Mvvm.Input.RelayCommand(SaveCurrent, CanExecuteSaveCurrent);
 
         private bool CanExecuteSaveCurrent()
         {

@@ -73,6 +73,7 @@ namespace UIComponents
             }
 
             private MainWindowViewModel _mv;
+            private ObservableCollection<T> _items;
 
             public void SetCollection(ObservableCollection<T> newValue)
             {

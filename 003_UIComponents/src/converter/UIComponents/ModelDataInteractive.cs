@@ -63,7 +63,7 @@ namespace UIComponents
             return (null, null, null);
         }
 
-        public static bool RunLoginWindow(ProjectSources.ProjectSource source, string modelId)
+        public static bool RunLoginWindow(ProjectSources.ProjectSource source, string modelId = null)
         {
             bool smthClosed = false, httpError = false, isLoggedIn = false;
             if (source is ProjectSources.ICredentialsProjectSource)
@@ -71,6 +71,7 @@ namespace UIComponents
                 var login = new PasswordLoginWindow(source, modelId);
                 smthClosed = login.ShowDialog().GetValueOrDefault();
                 httpError = login.HasError;
+                isLoggedIn = ((ProjectSources.ICredentialsProjectSource)source).IsLoggedIn;
             }
             else if (source is ProjectSources.IRemoteProjectSource)
             {
@@ -135,21 +136,5 @@ namespace UIComponents
             if (!(source is ProjectSources.IPanoramaProvider panoProvider)) return null;
             return panoProvider.GetPanoLoaderObject(panoModel);
         }
-    }
-
-    public class PanoramaModel
-    {
-        public enum ModelState { Unknown, Available, Error, Unsupported }
-        public string Id { get; set; }
-        public string PointCloudLocation { get; set; }
-        public string Location { get; set; }
-        public string SiteId { get; set; }
-        public string Name { get; set; }
-
-        public CLI.Vector3 Position { get; set; }
-        public CLI.Quaternion Rotation { get; set; }
-        public int Width { get; set; }
-        public int Height { get; set; }
-        public ModelState State { get; set; }
     }
 }

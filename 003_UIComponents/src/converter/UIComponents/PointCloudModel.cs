@@ -7,7 +7,7 @@ namespace UIComponents
 {
     public class PointCloudModel : INotifyPropertyChanged, ISortableByName
     {
-        public enum ModelState { Unknown, Available, Pending, Processing, Cancelling, Canceled, Stalled, Error, Unsupported }
+        public enum ModelState { Unknown, Available, Pending, Processing, Cancelling, Canceled, Stalled, Error, Unsupported, _3DTiles, ProcessingError }
 
         private ModelState _state = ModelState.Unknown;
         private DateTime _processingStartDate;
@@ -25,8 +25,8 @@ namespace UIComponents
         }
 
         public PointCloudModel SetErrorState(CLI.ConverterResult err) {
-            _error = err;
-            _state = PointCloudModel.ModelState.Error;
+            Error = err;
+            State = PointCloudModel.ModelState.Error;
             return this;
         }
 

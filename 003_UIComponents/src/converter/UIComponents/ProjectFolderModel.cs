@@ -12,6 +12,8 @@ namespace UIComponents
         public bool IsComplete;
         private string _pic;
         private int _order;
+        private ObservableCollection<PointCloudModel> _items;
+        private ObservableCollection<ProjectFolderModel> _children;
 
         public string Name { get => _name; set { _name = value; NotifyPropertyChanged(nameof(Name)); } }
 

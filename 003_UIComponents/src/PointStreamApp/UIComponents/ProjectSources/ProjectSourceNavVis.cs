@@ -21,6 +21,7 @@ namespace UIComponents.ProjectSources.NavVis {
                     CanAdd = false,
                     URL = this.URL,
                     UserName = this.UserName,
+                    PanoSpacing = this.PanoSpacing,
                     IsPublic = this.IsPublic
                 };
             }
@@ -69,7 +70,7 @@ namespace UIComponents.ProjectSources.NavVis {
                 // this includes the legacy case where there is nothing stored
                 return null;
             identifier = identifier.Trim();
-            var at = identifier.IndexOf('@');
+            var at = identifier.LastIndexOf('@');
             if (at <= 0) {
                 return null;
             }
@@ -104,7 +105,7 @@ namespace UIComponents.ProjectSources.NavVis {
                 Api = new IvionApi((Config as NavVisConfig).URL);
             }
 
-            State = IsLoggedIn ? SourceState.Loading : SourceState.Login;
+            State = IsLoggedIn ? SourceState.Loading : SourceState.LoginNeeded;
             return true;
         }
 
@@ -496,7 +497,7 @@ namespace UIComponents.ProjectSources.NavVis {
 
         public override async Task<(PointCloudModel, ModelMatchQuality)> TryMatchModel( string hint, string nameHint, CancellationToken cancelled ) {
             var model = await FetchSingleModel( hint, cancelled, sync: false );
-            return model == null ? (null, ModelMatchQuality.NotFound) : (model, ModelMatchQuality.Exact);
+            return model == null ? (null, ModelMatchQuality.NotFound) : (model, ModelMatchQuality.PerfectMatch);
         }
 
         public override bool IsMatchingSource( string otherSourceId ) {

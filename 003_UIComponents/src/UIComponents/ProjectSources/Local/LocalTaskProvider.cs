@@ -20,6 +20,7 @@ namespace UIComponents.ProjectSources.Local
 
         public bool IsLoaded;
         private readonly string mBasePath;
+        private readonly ObservableCollection<PointCloudModel> mPointClouds;
         private DispatcherTimer mProcessingElapsedTimer;
 
         public TaskManager Tasks;
@@ -30,10 +31,6 @@ namespace UIComponents.ProjectSources.Local
             mPointClouds = pointClouds;
             IsLoaded = false;
             Tasks = new TaskManager(mBasePath);
-        }
-
-        public void Init(CancellationToken cancelled)
-        {
             Tasks.OnReadTask += task =>
             {
                 if (this != null) OnAddTask(task);
@@ -46,6 +43,10 @@ namespace UIComponents.ProjectSources.Local
             {
                 if (this != null) OnRemoveTask(t);
             };
+        }
+
+        public void Init(CancellationToken cancelled)
+        {
             Tasks.Init();
             StartProcessingElapsedTimer();
             UpdateProcessingElapsed();

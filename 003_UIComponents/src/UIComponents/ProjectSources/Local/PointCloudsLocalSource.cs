@@ -19,6 +19,7 @@ namespace UIComponents.ProjectSources.Local
 
         public bool IsLoaded;
         readonly string mBasePath;
+        readonly ObservableCollection<PointCloudModel> mPointClouds;
 
 
         public PointCloudsLocalSource(string basePath, ObservableCollection<PointCloudModel> pointClouds)
@@ -231,7 +232,7 @@ namespace UIComponents.ProjectSources.Local
                 try
                 {
                     var json = sr.ReadToEnd();
-                    df = JsonConvert.DeserializeObject<PointCloudDescription>(json);
+                    df = JsonConvert.DeserializeObject<PointCloudDescription>(json) ?? throw new JsonException("info.json is empty");
                 }
                 catch (Exception)
                 {
@@ -289,13 +290,13 @@ namespace UIComponents.ProjectSources.Local
                 var intensityFilter = mf.attributes.Where(elem => elem.name == "intensity");
                 pc.HasIntensity = intensityFilter.Any();
 
-                if (!File.Exists(d + "\\hierarchy.bin") || !File.Exists(d + "\\octree.bin"))
+                if (!File.Exists(Path.Combine(d, "hierarchy.bin")) || !File.Exists(Path.Combine(d, "octree.bin")))
                 {
                     pc.SetErrorState(ConverterResult.StorageError);
                     return false;
                 }
 
-                pc.Size = new FileInfo(d + "\\hierarchy.bin").Length + new FileInfo(d + "\\octree.bin").Length;
+                pc.Size = new FileInfo(Path.Combine(d, "hierarchy.bin")).Length + new FileInfo(Path.Combine(d, "octree.bin")).Length;
 
                 var pos = mf.attributes.FirstOrDefault(e => e.name == "position");
                 if (pos == null)

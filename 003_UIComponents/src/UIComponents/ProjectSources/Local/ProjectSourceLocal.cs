@@ -11,9 +11,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using UIComponents.Converter;
 using UIComponents.Dialogs;
-using UIComponents.ProjectSources.Panorama;
 
 namespace UIComponents.ProjectSources.Local
 {
@@ -203,7 +201,7 @@ namespace UIComponents.ProjectSources.Local
 
     void IExtensibleProjectSource.RemovePointCloud(PointCloudModel pc)
     {
-      if (pc.State == PointCloudModel.ModelState.Available)
+      if (pc.State == PointCloudModel.ModelState.Available || pc.TaskId == null)
       {
         _localProvider.RemovePointCloud(pc);
       }

@@ -337,7 +337,7 @@ namespace UIComponents.ProjectSources.PointSharePlus
                 SiteId = projectId,
                 Date = d.CreatedDate,
                 PointCount = d.NumberOfPoints,
-                State = (d.Status == Status.Final && d.State == State.PROCESSED) ? PointCloudModel.ModelState._3DTiles : PointCloudModel.ModelState.ProcessingError,
+                State = (d.Status == Status.Final && d.State == CLI.PointSharePlus.State.PROCESSED) ? PointCloudModel.ModelState._3DTiles : PointCloudModel.ModelState.ProcessingError,
                 Pic = "pack://application:,,,/UIComponents;component/graphics/defaultthumb.png",
                 IsComplete = false
             };
@@ -441,7 +441,7 @@ namespace UIComponents.ProjectSources.PointSharePlus
         protected override void StopTrackChangesInternal() {
         }
 
-        public override Task<(PointCloudModel foundResult, ProjectSource.ModelMatchQuality quality)> TryMatchModel(string hint, string nameHint, CancellationToken cancelled) {
+        public override Task<(PointCloudModel Model, ProjectSource.ModelMatchQuality Quality)> TryMatchModel(string hint, string nameHint, CancellationToken cancelled) {
             return Task.FromResult((foundResult: (PointCloudModel)null, quality: ModelMatchQuality.NotFound));
         }
     }

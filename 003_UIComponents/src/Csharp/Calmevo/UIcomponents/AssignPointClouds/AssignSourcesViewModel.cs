@@ -50,7 +50,7 @@ namespace UIComponents.AssignPointClouds
             foreach (var pc in inputPcs)
             {
                 string typeId = null;
-                if (pc?.Paths != null && pc.Paths.Count > 0)
+                if (pc?.Paths != null && pc.Paths.Count > 0 && !string.IsNullOrWhiteSpace(pc.Paths.First()))
                 {
                     var primaryPath = pc.Paths.First();
                     _sourcesManager.DecomposePath(primaryPath, out typeId, out _, out _);
@@ -185,9 +185,9 @@ namespace UIComponents.AssignPointClouds
                     }
             }
 
-            firstAssignment ??= pc.PathAssignments.First();
+            firstAssignment ??= pc.PathAssignments.FirstOrDefault();
             pc.SelectedAssignment = firstAssignment;
-            pc.Availability = (firstAssignment.State == AssignmentState.Available)
+            pc.Availability = (firstAssignment?.State == AssignmentState.Available)
                 ? PointCloudAssignment.AvailabilityState.Available
                 : PointCloudAssignment.AvailabilityState.NotAvailable;
         }
@@ -365,14 +365,14 @@ namespace UIComponents.AssignPointClouds
             }
 
             var (selectedModel, quality) = await source.TryMatchModel(candidateModelId, selectedPc.Name, token);
-            if (selectedModel == null || quality == ProjectSource.ModelMatchQuality.None ||
+            if (selectedModel == null || quality == ProjectSource.ModelMatchQuality.NotFound ||
                 quality == ProjectSource.ModelMatchQuality.LocationMismatch)
             {
                 _dialogService?.ShowNoMatchesFound();
                 return null;
             }
 
-            if (quality == ProjectSource.ModelMatchQuality.NameMismatch)
+            if (quality == ProjectSource.ModelMatchQuality.CorrectLocationWrongName)
             {
                 var selectedName = selectedModel?.Name;
                 if (_dialogService != null)
@@ -506,7 +506,7 @@ namespace UIComponents.AssignPointClouds
                 ProgressMessage = $"Checking {pc.Name}...";
                 await UpdateStatesForPointCloudAsync(pc);
                 if (identifierChanged)
-                    path.Title = GenerateAssignmentTitle(pc.TypeId, sourceModel.Identifier, pc.SelectedAssignment.ModelId);
+                    path.Title = GenerateAssignmentTitle(pc.TypeId, sourceModel.Identifier, path.ModelId);
             }
             UpdateStatistics();
             IsProcessing = false;

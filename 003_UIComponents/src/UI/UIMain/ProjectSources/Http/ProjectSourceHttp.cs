@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
-using CLI = PointStreamCLI;
 
 namespace UIComponents.ProjectSources.Http {
     internal class ProjectSourceHttp : ProjectSource, IRemoteProjectSource {
@@ -217,7 +216,7 @@ namespace UIComponents.ProjectSources.Http {
                 throw new Exception("Error detecting point cloud type and location from: " + model.Location);
 
             (CLI.LocationType type, string loc) = locationInfo;
-            CLI.OIDCAuthorizationClient oidcClient = GetAuthorizationClient(loc);
+            CLI.OIDCAuthorizationClient oidcClient = GetAuthorizationClient(model.Location);
             if (oidcClient != null && !(oidcClient.checkLoginStatus() == CLI.LoginStatus.OKAY)) {
                 State = SourceState.LoginNeeded;
                 return null;

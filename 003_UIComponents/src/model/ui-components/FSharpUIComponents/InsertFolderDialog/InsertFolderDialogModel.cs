@@ -168,6 +168,8 @@ namespace UIComponents
         {
             this.IsLoading = true;
             this.CanSelect = false;
+            this.RootFolders.First().Children.Clear();
+            this._selectedPointClouds.Clear();
             await this.LoadFolderContent(this.Folder, this.Source, dispatcher);
             this.CanSelect = true;
 
@@ -353,7 +355,7 @@ namespace UIComponents
         {
             int numSelected = folder.Children.Count(child => child.IsSelected ?? false);
             int numMixed = folder.Children.Count(child => !child.IsSelected.HasValue);
-            if (numSelected == folder.Children.Count) folder.IsSelected = true;
+            if (numSelected > 0 && numSelected == folder.Children.Count) folder.IsSelected = true;
             else if (numSelected == 0 && numMixed == 0) folder.IsSelected = false;
             else folder.IsSelected = null;
         }

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using CommunityToolkit.Mvvm.Input;
+using Moq;
+using NUnit.Framework;
+using UIComponents;
+using UIComponents.Dialogs;
+using UIComponents.ProjectSources;
+
+namespace Quabevel.Tests.UIComponentsTests
+{
+    // Browsing folders and the search ordering work on ProjectFolderModels, whose constructor needs WPF at run time.
+    public class MainWindowViewModelTests
+    {
+        private Mock<IMainWindowDialogService> _dialog;
+        private Mock<ProjectSource> _source;
+        private PointCloudModel _pc;
+        private MainWindowViewModel _vm;
+
+        [SetUp]
+        public void Open()
+        {
+            (_dialog, _source, _pc) = (new(), new() { CallBase = true }, new() { Name = "Hall" });
+            _source.Setup(s => s.TypeId).Returns("Local");
+            _source.Setup(s => s.CheckModelAvailable(_pc)).Returns(true);
+            _source.Setup(s => s.CompletePointCloud(_pc, false)).ReturnsAsync(_pc);
+            _dialog.Setup(d => d.RequestLicenseCheck()).Returns(true);
+            _vm = new MainWindowViewModel(_dialog.Object) { SelectedSource = _source.Object };
+        }
+
+        private Task Insert(string command) =>
+            ((IAsyncRelayCommand<object>)typeof(MainWindowViewModel).GetProperty(command).GetValue(_vm)).ExecuteAsync(_pc);
+
+        [TestCase(nameof(MainWindowViewModel.InsertCenterToCenterCommand), InsertMode.CenterToCenter)]
+        [TestCase(nameof(MainWindowViewModel.InsertOriginToOriginCommand), InsertMode.OriginToInternalOrigin)]
+        [TestCase(nameof(MainWindowViewModel.InsertBySharedCoordinatesCommand), InsertMode.BySharedCoordinates)]
+        [TestCase(nameof(MainWindowViewModel.InsertOriginToLastPlacedCommand), InsertMode.OriginToLastPlaced)]
+        public async Task Insert_HandsTheCloudToTheHostInItsMode(string command, InsertMode mode)
+        {
+            _vm.UseSpatialReference = true;
+
+            await Insert(command);
+
+            var result = _vm.Result[0];
+            Assert.That((_vm.Result.Count, result.Mode, result.PointCloud, result.Source, result.UseSpatialReference), Is.EqualTo((1, mode, _pc, _source.Object, true)));
+            _dialog.Verify(d => d.RequestClose(true));
+        }
+
+        [Test]
+        public async Task Insert_IsRefusedWithoutALicence()
+        {
+            // The window's licence check (FirstLicenseWindow.Check) asks the CLI licence stand-in, which refuses.
+            _dialog.Setup(d => d.RequestLicenseCheck()).Returns(() => new CLI.QuabevelForRevitLicenseCheck().check() == CLI.LicenseCheckResult.OK);
+            try
+            {
+                await Insert(nameof(MainWindowViewModel.InsertCenterToCenterCommand));
+            }
+            catch (NotImplementedException)
+            {
+                Assert.Ignore("Waits on the CLI stand-in: QuabevelForRevitLicenseCheck.check()");
+            }
+
+            Assert.That(_vm.Result, Is.Null);
+            _dialog.Verify(d => d.RequestClose(It.IsAny<bool>()), Times.Never);
+        }
+
+        [TestCase(false, true)]
+        [TestCase(true, false)]
+        public async Task Insert_StopsAtACloudThatIsUnavailableOrCannotBeCompleted(bool available, bool completes)
+        {
+            _source.Setup(s => s.CheckModelAvailable(_pc)).Returns(available);
+            _source.Setup(s => s.CompletePointCloud(_pc, false)).ReturnsAsync(completes ? _pc : null);
+
+            await Insert(nameof(MainWindowViewModel.InsertBySharedCoordinatesCommand));
+
+            _dialog.Verify(d => d.RaiseInvalidPointCloudsInfo(new List<PointCloudModel> { _pc }));
+            Assert.That(_vm.Result, Is.Null);
+            _dialog.Verify(d => d.RequestClose(It.IsAny<bool>()), Times.Never);
+        }
+
+        [Test]
+        public async Task CreatePointCloud_ConvertsOnlyIntoASourceThatCanAdd()
+        {
+            var request = new NewPointCloudModel { PCName = "Hall" };
+            _dialog.Setup(d => d.RequestNewPointCloud(It.IsAny<ProjectSource>())).Returns(request);
+
+            await _vm.CreatePointCloudCommand.ExecuteAsync(null);
+            _dialog.Verify(d => d.RequestNewPointCloud(It.IsAny<ProjectSource>()), Times.Never);
+
+            var source = new Mock<ProjectSource> { CallBase = true };
+            var extensible = source.As<IExtensibleProjectSource>();
+            typeof(ProjectSource).GetProperty(nameof(ProjectSource.CanAdd)).SetValue(source.Object, true);
+            _vm.SelectedSource = source.Object;
+            await _vm.CreatePointCloudCommand.ExecuteAsync(null);
+
+            extensible.Verify(s => s.AddPointCloud(request));
+            _dialog.Verify(d => d.RaiseAddPointCloudUnsuccessful());
+        }
+    }
+}
