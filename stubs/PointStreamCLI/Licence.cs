@@ -1,6 +1,7 @@
 // Stand-in for the native point-cloud engine (CLI): the Quabevel for Revit licence check.
-using System;
-
+// The licence server cannot be had, so this check always refuses: there is no licence on this machine, activation and the
+// update query need the server and fail to reach it. No key, setting, date or environment variable changes that, and no
+// call throws (its callers run it on UI and pool threads without a try).
 namespace CLI
 {
     /// <summary>Outcome of a licence call; OK is the only success.</summary>
@@ -24,50 +25,65 @@ namespace CLI
     /// <summary>Checks, activates and deactivates this machine's Quabevel for Revit licence.</summary>
     public class QuabevelForRevitLicenseCheck
     {
+        /// <summary>The version of this build (major.minor.build).</summary>
         public string CurrentVersion
         {
-            get { throw new NotImplementedException(); }
+            get { return typeof(QuabevelForRevitLicenseCheck).Assembly.GetName().Version.ToString(3); }
         }
 
+        /// <summary>Whether the licence is a trial; there is no licence, so no trial either.</summary>
         public bool Trial
         {
-            get { throw new NotImplementedException(); }
+            get { return false; }
         }
 
         public LicenseCheckResult check()
         {
-            throw new NotImplementedException();
+            return LicenseCheckResult.NO_LIC_ASSIGNED;
         }
 
+        /// <summary>Asks the licence server for the latest release; it cannot be reached, so info is left as it is.</summary>
         public LicenseCheckResult latestVersion(ref ProductInfo info, string channel, string platform)
         {
-            throw new NotImplementedException();
+            return LicenseCheckResult.CONNECTION_ERROR;
         }
 
         public LicenseCheckResult licenseState(out int remainingDays, out bool expired, out bool localFloatingActive, out bool offlineActive,
                                                out bool inGracePeriod, out bool remoteFloatingActive, out string label)
         {
-            throw new NotImplementedException();
+            remainingDays = 0;
+            expired = false;
+            localFloatingActive = false;
+            offlineActive = false;
+            inGracePeriod = false;
+            remoteFloatingActive = false;
+            label = "";
+            return LicenseCheckResult.NO_LIC_ASSIGNED;
         }
 
         public LicenseCheckResult isOfflineActivated(ref bool offline)
         {
-            throw new NotImplementedException();
+            offline = false;
+            return LicenseCheckResult.NO_LIC_ASSIGNED;
         }
 
+        /// <summary>The e-mail the licence is activated for; there is none.</summary>
         public LicenseCheckResult id(out string email, out string password)
         {
-            throw new NotImplementedException();
+            email = "";
+            password = "";
+            return LicenseCheckResult.NO_LIC_ASSIGNED;
         }
 
+        /// <summary>Activation needs the licence server, which cannot be reached.</summary>
         public LicenseCheckResult activateLicense(string email, string password)
         {
-            throw new NotImplementedException();
+            return LicenseCheckResult.CONNECTION_ERROR;
         }
 
         public LicenseCheckResult deactivateLicense()
         {
-            throw new NotImplementedException();
+            return LicenseCheckResult.NO_LIC_ASSIGNED;
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the native point-cloud engine (CLI): OpenID Connect sign-in for protected point-cloud servers.
-using System;
-
+// The registry knows no sign-in provider, so no URL needs a sign-in: every point-cloud URL counts as public.
 namespace CLI
 {
     public enum LoginStatus
@@ -18,10 +17,10 @@ namespace CLI
     /// <summary>The sign-in providers known for point-cloud URLs.</summary>
     public class OIDCAuthorizationRegistry
     {
-        /// <summary>The client that signs in for the given URL, or null if the URL needs no sign-in.</summary>
+        /// <summary>The client that signs in for the given URL, or null if the URL needs no sign-in (always: no provider is known).</summary>
         public OIDCAuthorizationClient findClient(string url)
         {
-            throw new NotImplementedException();
+            return null;
         }
     }
 
@@ -33,19 +32,25 @@ namespace CLI
         /// <summary>How often, in milliseconds, the login status should be polled while a sign-in runs.</summary>
         public int CheckIntervalMs { get; set; }
 
+        /// <summary>The provider's sign-in page.</summary>
+        public string LoginUrl { get; set; }
+
+        /// <summary>The credentials once signed in, else null.</summary>
+        public OIDCAuthentication Authentication { get; set; }
+
         public LoginStatus checkLoginStatus()
         {
-            throw new NotImplementedException();
+            return Authentication != null ? LoginStatus.OKAY : LoginStatus.NO_LOGIN;
         }
 
         public OIDCAuthentication authentication()
         {
-            throw new NotImplementedException();
+            return Authentication;
         }
 
         public string getLoginUrl()
         {
-            throw new NotImplementedException();
+            return LoginUrl;
         }
     }
 }
