@@ -110,7 +110,7 @@ public class PointStreamAccess : IPointCloudAccess
             {
                 return new PointStreamIterator(m_pointcloud, m_pointcloud.referencePosition(), rFilter, density);
             }
-            else if (PointStreamApp.Instance.LicensedProduct.LicenseValid != LicensedProduct.LicenseStatus.Valid)
+            else if (PointStreamApp.Instance.LicensedProduct.LicenseValid != CLI.LicenseCheckResult.OK)
             {
                 return new PointStreamIterator(m_pointcloud, m_pointcloud.referencePosition(), rFilter, 0);
             }
@@ -137,7 +137,7 @@ public class PointStreamAccess : IPointCloudAccess
             {
                 return new PointStreamIterator(m_pointcloud, m_pointcloud.referencePosition(), rFilter, PointStreamAccessMaxLevel);
             }
-            else if (PointStreamApp.Instance.LicensedProduct.LicenseValid != LicensedProduct.LicenseStatus.Valid)
+            else if (PointStreamApp.Instance.LicensedProduct.LicenseValid != CLI.LicenseCheckResult.OK)
             {
                 return new PointStreamIterator(m_pointcloud, m_pointcloud.referencePosition(), rFilter, 0);
             }

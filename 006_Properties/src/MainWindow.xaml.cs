@@ -366,7 +366,7 @@ public partial class MainWindow : Window
 
     private void MenuItemOpenNavVis_OnClick(object sender, RoutedEventArgs e)
     {
-        if (IvionApi.validateInstanceUrl("https://partners.iv.navvis.com") != ValidateInstanceUrlResult.OK)
+        if (IvionApi.validateInstanceUrl("https://partners.iv.navvis.com") != ValidateInstanceUrlResult.Success)
         {
             return;
         }
@@ -384,7 +384,7 @@ public partial class MainWindow : Window
             {
                 foreach (var image in ivionApi.listImages(site.Id))
                 {
-                    var panoramaLoader = ivionApi.panoramaLoader(image, dataset.DepthImageVersion);
+                    var panoramaLoader = ivionApi.panoramaLoader(site.Id, image.Id);
                     try
                     {
                         LoadPanorama(panoramaLoader);

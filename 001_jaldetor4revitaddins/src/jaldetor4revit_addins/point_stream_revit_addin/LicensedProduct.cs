@@ -13,7 +13,7 @@ class LicensedProduct
 {
 	public string CurrentVersion { get; set; } = "";
 	public string LatestVersion { get; set; } = "";
-	public LicenseCheckResult LicenseValid { get; set; } = LicenseCheckResult.NotChecked;
+	public LicenseCheckResult LicenseValid { get; set; } = LicenseCheckResult.NOT_CHECKED;
 
 	// UI components
 	private PushButton m_btnLicense;
@@ -72,7 +72,7 @@ class LicensedProduct
 
 	public void ShowLicenseDialogOnce()
 	{
-		if (LicenseValid == LicenseCheckResult.LicenseFound)
+		if (LicenseValid == LicenseCheckResult.OK)
 		{
 			return;
 		}
@@ -97,7 +97,7 @@ class LicensedProduct
 
 		var productInfo = new ProductInfo();
 		var result = licenseCheck.latestVersion(ref productInfo, "release", "win64");
-		if (result != LicenseCheckResult.LicenseFound)
+		if (result != LicenseCheckResult.OK)
 		{
 			m_licenseEventHandler.LatestVersion = "";
 		}
@@ -134,7 +134,7 @@ class LicenseEventHandler : IExternalEventHandler
 	public void Execute(UIApplication app)
 	{
 		// update ribbon panel and button
-		if (LicenseValid != LicenseCheckResult.LicenseFound)
+		if (LicenseValid != LicenseCheckResult.OK)
 		{
 			LicenseNotValidUi();
 		}
@@ -154,7 +154,7 @@ class LicenseEventHandler : IExternalEventHandler
 		licProduct.LicenseValid = LicenseValid;
 
 		// propagate license state to views by adding or removing point clouds
-		if (LicenseValid != CLI.LicenseCheckResult.LicenseFound)
+		if (LicenseValid != CLI.LicenseCheckResult.OK)
 		{
 			// remove all pointclouds from view renderer and redraw
 			foreach (var docData in PointStreamApp.Instance.m_docData.Values)

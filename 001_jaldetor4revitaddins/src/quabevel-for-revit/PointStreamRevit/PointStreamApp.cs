@@ -1225,7 +1225,7 @@ namespace PointStreamRevit
 
             PointStreamAccess access = PointStreamEngine.AccessObjects[pointCloudInstance.Name];
 
-            if (m_licensedProduct.LicenseValid == CLI.LicenseCheckResult.Successful)
+            if (m_licensedProduct.LicenseValid == CLI.LicenseCheckResult.OK)
             {
                 RenderSettings renderSettings = m_docData[doc].m_renderSettings[viewId];
 

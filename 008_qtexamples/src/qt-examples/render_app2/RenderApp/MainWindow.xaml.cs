@@ -218,7 +218,7 @@ public partial class MainWindow : Window
         _renderer.startAsyncLoading();
     }
 
-    private void LoadPointCloudHttps(CLI.PoTreeHttpsLocation location, CLI.PoTreeHttpsLocation visLocation, bool append)
+    private void LoadPointCloudHttps(CLI.Location location, CLI.Location visLocation, bool append)
     {
         if (_renderer != null)
         {
@@ -774,7 +774,7 @@ public partial class MainWindow : Window
             foreach (var dataset in datasets.Where(dataset => dataset.PointCloudType == "POTREE2"))
             {
                 var potreeHttpsLocation = api.httpsLocation(site.Id, dataset.Name);
-                CLI.PoTreeHttpsLocation potreeHttpsLocationVisibilityOctree = null;
+                CLI.Location potreeHttpsLocationVisibilityOctree = null;
                 if (api.hasVisibilityOctree(site.Id, dataset.Name))
                     potreeHttpsLocationVisibilityOctree = api.visibilityHttpsLocation(site.Id, dataset.Name);
                 LoadPointCloudHttps(potreeHttpsLocation, potreeHttpsLocationVisibilityOctree, false);
