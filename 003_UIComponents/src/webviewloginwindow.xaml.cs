@@ -7,16 +7,19 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using UIComponents.ProjectSources;
-using UIComponents.ProjectSources.Exchange;
-using UIComponents.ProjectSources.Server;
 using UIComponents.Dialogs.AddSourceWizard;
 using UIComponents.ProjectSources.Local;
-using UIComponents.ProjectSources.SharedProject;
 
 namespace UIComponents;
 
 public partial class WebViewLoginWindow : Window
 {
+    public bool HasError { get; private set; }
+    public bool IsLoggedIn { get; private set; }
+
+    private readonly ProjectSource _source;
+    private readonly string _modelToFetch;
+    private CancellationTokenSource _cancelAsync;
 
     public WebViewLoginWindow(ProjectSource source, string modelToFetch = null)
     {

@@ -13,9 +13,25 @@ namespace UIComponents.Dialogs
 {
     public partial class InsertUrlDialog : Window, INotifyPropertyChanged
     {
+        public InsertUrlDialog()
+        {
+            DataContext = this;
+            InitializeComponent();
+        }
+
         public InsertResultType InsertResult { get; private set; }
         public bool ShowInsertModeOriginToLastPlaced { get; set; }
-        public InsertUrlDialogMode DialogMode { get; set; }
+
+        private InsertUrlDialogMode _dialogMode;
+        public InsertUrlDialogMode DialogMode
+        {
+            get => _dialogMode;
+            set
+            {
+                _dialogMode = value;
+                OnPropertyChanged(nameof(DialogMode));
+            }
+        }
         public string Url { get; set; }
         public ProjectSource Source { get; private set; }
         public PointCloudModel Model { get; private set; }
@@ -126,7 +142,7 @@ namespace UIComponents.Dialogs
             var checkbox = menuFlyout.Items.OfType<CheckBox>().FirstOrDefault();
             if (checkbox != null)
             {
-                var source = (DataContext as ProjectSource);
+                var source = Source;
                 if (!source.HasSpatialReference)
                     menuFlyout.Items.Remove(checkbox);
                 else

@@ -59,6 +59,12 @@ namespace UIComponents.Widgets
         public ObservableCollection<TickModel> TicksItems { get; set; }
         #endregion
 
+        public ColorMapTicksControl()
+        {
+            TicksItems = new ObservableCollection<TickModel>();
+            InitializeComponent();
+        }
+
         #region Event handlers
 
         private static void OnValuesUpdated(DependencyObject d, DependencyPropertyChangedEventArgs e)

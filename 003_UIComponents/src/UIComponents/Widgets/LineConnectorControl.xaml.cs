@@ -159,6 +159,11 @@ namespace UIComponents.Widgets
         }
         #endregion
 
+        public LineConnectorControl()
+        {
+            InitializeComponent();
+        }
+
         #region Event handlers
         public event PropertyChangedEventHandler PropertyChanged;
         #endregion

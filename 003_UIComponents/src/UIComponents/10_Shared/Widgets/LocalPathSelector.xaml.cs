@@ -14,6 +14,10 @@ namespace UIComponents
     /// </summary>
     public partial class LocalPathSelector : UserControl, INotifyPropertyChanged
     {
+        public LocalPathSelector()
+        {
+            InitializeComponent();
+        }
 
         #region Event Handlers
 

@@ -68,7 +68,7 @@ namespace UIComponents.Dialogs
 
         private void VisibilityListItem_MouseEnter(object sender, MouseEventArgs e)
         {
-            var item = sender as ListViewItem;
+            var item = sender as System.Windows.Controls.ListViewItem;
             VisibilityListView.SelectedItem = item?.DataContext as VisibilityManagerItemViewModel;
         }
 

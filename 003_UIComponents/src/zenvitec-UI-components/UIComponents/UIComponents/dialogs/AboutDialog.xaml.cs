@@ -8,6 +8,8 @@ namespace UIComponents;
 
 public partial class AboutDialog
 {
+    private bool mIsClosing;
+
     public AboutDialog()
     {
         mIsClosing = false;
