@@ -22,6 +22,12 @@ namespace UIComponents
 
         private bool _preventClosing;
 
+        public InsertFolderDialog(ProjectFolderModel folder, UIComponents.ProjectSources.ProjectSource source)
+        {
+            DataContext = new InsertFolderDialogModel(folder, source);
+            InitializeComponent();
+        }
+
 
         private async void InsertFolderDialog_Initialized(object sender, EventArgs e)
         {

@@ -20,6 +20,8 @@ namespace UIComponents;
 /// </summary>
 public partial class MainWindow : Window, IMainWindowDialogService
 {
+    public MainWindowViewModel Model { get; private set; }
+
     public MainWindow()
     {
         Model = new MainWindowViewModel(this);
@@ -61,6 +63,21 @@ public partial class MainWindow : Window, IMainWindowDialogService
         var scrollview = (ScrollViewer)sender;
         scrollview.ScrollToVerticalOffset(scrollview.VerticalOffset - e.Delta);
         e.Handled = true;
+    }
+
+    private async void PreviewButton_Click(object sender, RoutedEventArgs e)
+    {
+        var item = (sender as FrameworkElement)?.DataContext;
+        if (item is PointCloudModel pc)
+            await PointCloudsViewUIActions.ShowPreview(sender, Model.SelectedSource, pc);
+        else if (item is ProjectFolderModel folder)
+            await PointCloudsViewUIActions.ShowPreview(sender, Model.SelectedSource, folder);
+    }
+
+    private void PropertiesButton_Click(object sender, RoutedEventArgs e)
+    {
+        var pc = (sender as FrameworkElement)?.DataContext as PointCloudModel;
+        PointCloudsViewUIActions.ShowProperties(sender, Model.SelectedSource, pc, Model.DeletePointCloudCommand);
     }
 
     private void Window_Closed(object sender, EventArgs e)

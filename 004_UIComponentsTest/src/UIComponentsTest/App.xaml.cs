@@ -11,7 +11,7 @@ namespace UIComponentsTest
     {
         protected override void OnStartup(StartupEventArgs e)
         {
-            EnvConfig.SetProduct(EnvConfig.ProductType.PointCloudRenderer);
+            EnvConfig.SetProduct(EnvConfig.ProductType.QuabevelTest);
             var sha = CLI.PointCloudRenderer.versionString() + "." + CLI.PointCloudRenderer.shortCommitSHA1();
             LoggingSentry.Init(sha);
             EventTracker.Inst.Init(EventTracker.Product.PointStreamCLI, sha);

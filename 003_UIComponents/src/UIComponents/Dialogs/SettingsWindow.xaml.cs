@@ -278,19 +278,19 @@ namespace UIComponents
 
         public Visibility RequestTrialVisibility
         {
-            get => Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.QSTREAM_FOR_REVIT
+            get => Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.QstreamForRevit
                 ? Visibility.Collapsed
                 : Visibility.Visible;
         }
         public Visibility OrderVisibility
         {
-            get => Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.QSTREAM_FOR_REVIT
+            get => Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.QstreamForRevit
                 ? Visibility.Collapsed
                 : Visibility.Visible;
         }
         public Visibility ManageBillingVisibility
         {
-            get => Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.QSTREAM_FOR_REVIT
+            get => Quabevel.EnvConfig.Product == Quabevel.EnvConfig.ProductType.QstreamForRevit
                 ? Visibility.Collapsed
                 : Visibility.Visible;
         }
@@ -450,14 +450,14 @@ namespace UIComponents
             // Init Layout options by Product
             var prod = EnvConfig.Product;
 
-            ui(LicenseOptionItem, prod == EnvConfig.ProductType.POINTSTREAM_FOR_REVIT || prod == EnvConfig.ProductType.QSTREAM_FOR_REVIT);
-            ui(UpdateOptionItem, prod == EnvConfig.ProductType.POINTSTREAM_FOR_REVIT || prod == EnvConfig.ProductType.QSTREAM_FOR_REVIT);
-            ui(ConverterOptionItem, prod != EnvConfig.ProductType.QSTREAM_FOR_REVIT);
+            ui(LicenseOptionItem, prod == EnvConfig.ProductType.QuabevelForRevit || prod == EnvConfig.ProductType.QstreamForRevit);
+            ui(UpdateOptionItem, prod == EnvConfig.ProductType.QuabevelForRevit || prod == EnvConfig.ProductType.QstreamForRevit);
+            ui(ConverterOptionItem, prod != EnvConfig.ProductType.QstreamForRevit);
 
             DownloadUrl = (Quabevel.EnvConfig.Product) switch
             {
-                EnvConfig.ProductType.POINTSTREAM_FOR_REVIT => "https://vendor.example/Download",
-                EnvConfig.ProductType.QSTREAM_FOR_REVIT => "https://vendor.example/release/QStream/",
+                EnvConfig.ProductType.QuabevelForRevit => "https://vendor.example/Download",
+                EnvConfig.ProductType.QstreamForRevit => "https://vendor.example/release/QStream/",
                 _ => "https://vendor.example/Download"
             };
         }

@@ -23,6 +23,15 @@ namespace UIComponents.Dialogs.AddSourceWizard
     /// </summary>
     public partial class AddSourceWizard : Window, INotifyPropertyChanged
     {
+        private PageConfig _page;
+        private bool _canAdvance;
+        private bool _isProcessing;
+        private ErrorState _error;
+        private string _errorMessage;
+        private Stack<PageId> _prevIds;
+        private Dictionary<PageId, PageConfig> _pages;
+        private CancellationTokenSource _cancelAsync;
+
         public PageConfig Page
         {
             get => _page;
