@@ -15,11 +15,11 @@ namespace UIComponents
     {
         public NewPointCloudModel Infos { get; }
 
-        private readonly IMainWindowDialogService _dialogService;
+        private readonly MainWindow _mainWindow;
 
-        public NewPointCloudWindow(ProjectSourceLocal source, IMainWindowDialogService dialogService)
+        public NewPointCloudWindow(ProjectSourceLocal source, MainWindow mainWindow)
         {
-            _dialogService = dialogService;
+            _mainWindow = mainWindow;
             Infos = new NewPointCloudModel
             {
                 TargetPath = (source?.Config as ProjectSourceLocal.LocalConfig)?.TargetPath
@@ -67,7 +67,7 @@ namespace UIComponents
 
         private void ConverterSettingsButton_Click(object sender, RoutedEventArgs e)
         {
-            _dialogService.RequestSettingsPage(IMainWindowDialogService.SettingsPage.Converter);
+            _mainWindow.RequestSettingsPage(IMainWindowDialogService.SettingsPage.Converter);
             Infos.TempPath = Settings.Default.ProcessingPath;
             UpdateForm();
         }

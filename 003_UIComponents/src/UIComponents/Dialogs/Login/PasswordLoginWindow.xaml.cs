@@ -13,7 +13,6 @@ namespace UIComponents
     public partial class PasswordLoginWindow : Window
     {
         public bool HasError { get; private set; }
-        public bool IsLoggedIn { get; private set; }
 
         private readonly ProjectSource _source;
         private readonly string _modelToFetch;
@@ -43,7 +42,6 @@ namespace UIComponents
                     return;
                 }
 
-                IsLoggedIn = true;
                 if (_modelToFetch != null)
                 {
                     await _source.FetchProjectFolders(cancelled, false);
