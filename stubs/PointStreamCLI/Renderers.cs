@@ -165,10 +165,6 @@ namespace CLI
         private System.Numerics.Matrix4x4 _modelMatrix = System.Numerics.Matrix4x4.Identity;
         private TriangleMesh _distanceMesh;
 
-        public PointCloudRenderer()
-        {
-        }
-
         /// <summary>The version of this build (major.minor.build).</summary>
         public static string versionString()
         {
