@@ -8,12 +8,14 @@ using ConverterCommunicationModels;
 using Newtonsoft.Json;
 using NUnit.Framework;
 using UIComponents;
+using UIComponents.Dialogs;
+using UIComponents.ProjectSources;
 using UIComponents.ProjectSources.Local;
 
 namespace Quabevel.Tests.UIComponentsTests
 {
-    // ProjectSourceLocal keeps its clouds in a ProjectFolderModel (WPF at run time), and LocalTaskProvider.Init starts a
-    // DispatcherTimer: the folder scan, the task files and the status mapping are run through their own classes.
+    // LocalTaskProvider.Init starts a DispatcherTimer (WPF), which ProjectSourceLocal's folder fetch calls first: the folder
+    // scan, the task files and the status mapping are run through their own classes.
     public class LocalSourceTests
     {
         private string _dir;
@@ -83,6 +85,45 @@ namespace Quabevel.Tests.UIComponentsTests
             }
             finally { manager.ForceDelete(task.Id); }
             Assert.That(File.Exists(file), Is.False);
+        }
+
+        [Test]
+        public async Task AddPointCloud_SendsTheConverterATaskForTheNewScan_AndForceDeleteDropsIt()
+        {
+            var scan = Path.Combine(_dir, "hall.e57");
+            File.WriteAllText(scan, "");
+            Directory.CreateDirectory(Path.Combine(_dir, "hall"));
+            var source = new ProjectSourceLocal().WithRoot(Folders.Folder("Local"));
+            source.UpdateConfig(_dir, true);
+            source.Init();
+            var extensible = (IExtensibleProjectSource)source;
+            Assert.That(await extensible.AddPointCloud(new NewPointCloudModel { PCName = "Hall", TargetPath = _dir, FileNames = { Path.Combine(_dir, "gone.e57") } }), Is.False);
+
+            using (new Mutex(false, ComGUIDs.PresenceGUID))
+                Assert.That(await extensible.AddPointCloud(new NewPointCloudModel { PCName = "Hall", TargetPath = _dir, TempPath = "/work", FileNames = { scan } }), Is.True);
+
+            var pc = source.RootFolder.Items.Single();
+            var file = Path.Combine(TaskItem.TaskFileBase, TaskItem.FilenamePrefix + pc.TaskId + ".json");
+            var task = JsonConvert.DeserializeObject<TaskItem>(File.ReadAllText(file));
+            Assert.That((task.Name, task.OutputBasePath, task.OutputDir, task.ProcessingPath, task.Status), Is.EqualTo(("Hall", _dir, "hall1", "/work", TaskItem.StatusCode.Pending)));
+            Assert.That(task.SourceFiles, Is.EqualTo(new[] { scan }));
+            Assert.That((pc.Name, pc.State, pc.Location), Is.EqualTo(("Hall", PointCloudModel.ModelState.Pending, Path.Combine(_dir, "hall1"))));
+
+            extensible.ForceDeleteTask(pc);
+            Assert.That((File.Exists(file), source.RootFolder.Items.Count), Is.EqualTo((false, 0)));
+        }
+
+        [Test]
+        public void RemovePointCloud_DeletesAFolderTheScanFoundBroken()
+        {
+            var pc = new PointCloudModel { Location = PotreeFolder.Write(Path.Combine(_dir, "broken"), "x") }.SetErrorState(CLI.ConverterResult.StorageError);
+            var source = new ProjectSourceLocal().WithRoot(Folders.Folder("Local", pc));
+            source.UpdateConfig(_dir, true);
+            source.Init();
+
+            ((IExtensibleProjectSource)source).RemovePointCloud(pc);
+
+            Assert.That((Directory.Exists(pc.Location), source.RootFolder.Items.Count), Is.EqualTo((false, 0)));
         }
 
         [Test]

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Input;
 using Moq;
+using Moq.Protected;
 using NUnit.Framework;
 using UIComponents;
 using UIComponents.Dialogs;
@@ -10,7 +12,6 @@ using UIComponents.ProjectSources;
 
 namespace Quabevel.Tests.UIComponentsTests
 {
-    // Browsing folders and the search ordering work on ProjectFolderModels, whose constructor needs WPF at run time.
     public class MainWindowViewModelTests
     {
         private Mock<IMainWindowDialogService> _dialog;
@@ -96,6 +97,43 @@ namespace Quabevel.Tests.UIComponentsTests
 
             extensible.Verify(s => s.AddPointCloud(request));
             _dialog.Verify(d => d.RaiseAddPointCloudUnsuccessful());
+        }
+
+        [Test]
+        public async Task Folders_AreOpenedAndLeftAlongTheBreadcrumbs()
+        {
+            var b = Folders.Folder("B");
+            var a = Folders.Folder("A", b);
+            var root = Folders.Folder("Root", a);
+            var source = new Mock<ProjectSource> { CallBase = true };
+            _vm.SelectedSource = source.Object.WithRoot(root);
+            Assert.That(_vm.CurrentFolder, Is.SameAs(root));
+
+            await _vm.OpenFolderCommand.ExecuteAsync(a);
+            await _vm.OpenFolderCommand.ExecuteAsync(b);
+            Assert.That((_vm.CurrentFolder, _vm.Parents), Is.EqualTo((b, new[] { root, a })));
+            source.Protected().Verify<Task>("FetchFolderItemsInternal", Times.Once(), b, ItExpr.IsAny<CancellationToken>(), false);
+
+            await _vm.FolderBackCommand.ExecuteAsync(null);
+            Assert.That((_vm.CurrentFolder, _vm.Parents), Is.EqualTo((a, new[] { root })));
+            await _vm.OpenFolderCommand.ExecuteAsync(b);
+            await _vm.FolderChooseCommand.ExecuteAsync(root);
+            Assert.That((_vm.CurrentFolder, _vm.Parents), Is.EqualTo((root, new ProjectFolderModel[0])));
+        }
+
+        [Test]
+        public void SortTerm_OrdersTheCurrentFolderByWhereTheNamesHoldIt()
+        {
+            PointCloudModel hall = new() { Name = "Hall A" }, basement = new() { Name = "Basement" }, added = new() { Name = "Small hall" };
+            var halls = Folders.Folder("Old halls");
+            _vm.CurrentFolder = Folders.Folder("Root", hall, basement, halls);
+
+            _vm.SortTerm = "hall";
+            _vm.CurrentFolder.Items.Add(added);
+            Assert.That((hall.Order, basement.Order, halls.Order, added.Order), Is.EqualTo((20, -1, 16, 14)));
+
+            _vm.SortTerm = "";
+            Assert.That((hall.Order, basement.Order, halls.Order, added.Order), Is.EqualTo((0, 0, 0, 0)));
         }
     }
 }
