@@ -29,6 +29,7 @@ namespace Autodesk.Revit.DB
         public bool IsFamilyDocument { get; }
         public View ActiveView { get; internal set; }
         public ProjectInfo ProjectInformation { get; internal set; }
+        public ProjectLocation ActiveProjectLocation { get; internal set; }
         public PrintManager PrintManager { get; }
         public Creation.Document Create { get; }
 

@@ -15,9 +15,14 @@ namespace Autodesk.Revit.DB
         Section,
     }
 
-    /// <summary>Display styles of a view; the add-in only names them.</summary>
+    /// <summary>Display styles of a view, as the add-in's display settings offer them.</summary>
     public enum DisplayStyle
     {
+        Wireframe,
+        HLR,
+        Shading,
+        ShadingWithEdges,
+        Realistic,
     }
 
     /// <summary>
@@ -37,6 +42,7 @@ namespace Autodesk.Revit.DB
         private bool m_cropBoxActive;
         private bool m_cropBoxVisible;
         private bool m_pointCloudsHidden;
+        private DisplayStyle m_displayStyle = DisplayStyle.HLR;
 
         internal View(Document document, string name, ViewType viewType, XYZ viewDirection, XYZ origin) : base(document, name, null)
         {
@@ -68,6 +74,16 @@ namespace Autodesk.Revit.DB
             set
             {
                 m_pointCloudsHidden = value;
+                NoteModified();
+            }
+        }
+
+        public DisplayStyle DisplayStyle
+        {
+            get => m_displayStyle;
+            set
+            {
+                m_displayStyle = value;
                 NoteModified();
             }
         }

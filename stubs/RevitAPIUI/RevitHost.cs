@@ -100,7 +100,7 @@ namespace RevitStandIn
 
         /// <summary>
         /// A document that is not open yet, holding what a new project holds: project information (projects only), the
-        /// project base point and the survey point at the origin, a 3D view family type, the floor plan "Level 1" (active)
+        /// project base point and the survey point at the origin, its location in the shared coordinates, a 3D view family type, the floor plan "Level 1" (active)
         /// and the 3D view "{3D}".
         /// </summary>
         public Document CreateDocument(bool isFamilyDocument)
@@ -111,6 +111,7 @@ namespace RevitStandIn
                 document.ProjectInformation = document.Add(new ProjectInfo(document));
                 document.Add(new BasePoint(document, false));
                 document.Add(new BasePoint(document, true));
+                document.ActiveProjectLocation = document.Add(new ProjectLocation(document));
             }
             document.Add(new ViewFamilyType(document, "3D View", ViewFamily.ThreeDimensional));
             document.ActiveView = document.Add(new ViewPlan(document, "Level 1"));

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using Autodesk.Revit.DB;
+using UIComponents;
+using Color = System.Windows.Media.Color;
 using RenderMode = CLI.RenderMode;
 
 namespace PointStreamRevit;
@@ -51,6 +53,53 @@ public class RenderSettings
     [global::Newtonsoft.Json.JsonProperty]
     public int PointSizePercentage { get; set; } = 50;
 
+    [global::Newtonsoft.Json.JsonProperty]
+    public float Brightness { get; set; } = 0.0f;
+
+    [global::Newtonsoft.Json.JsonProperty]
+    public float Contrast { get; set; } = 1.0f;
+
+    /// <summary>
+    /// Contrast of the X-ray (tomographic) modes.
+    /// </summary>
+    [global::Newtonsoft.Json.JsonProperty]
+    public float ContrastXRay { get; set; } = 0.5f;
+
+    /// <summary>
+    /// Colour of the X-ray (tomographic) modes, ARGB.
+    /// </summary>
+    [global::Newtonsoft.Json.JsonProperty]
+    public uint TomographicColor { get; set; } = 0xFFFFFFFF;
+
+    /// <summary>
+    /// Draw each point cloud in its own colour in the X-ray (tomographic) modes instead of the X-ray colour.
+    /// </summary>
+    [global::Newtonsoft.Json.JsonProperty]
+    public bool UseCloudColorsInTomographicRenderModes { get; set; }
+
+    /// <summary>
+    /// The colour map of the quality analysis.
+    /// </summary>
+    [global::Newtonsoft.Json.JsonProperty]
+    public ColorMapModel ColorMap { get; set; } = new ColorMapModel();
+
+    /// <summary>
+    /// Revit's display style of the view (kept by the view); setting it runs a transaction of its own.
+    /// </summary>
+    public DisplayStyle DisplayStyle
+    {
+        get => m_view.DisplayStyle;
+        set
+        {
+            using (Transaction transaction = new(m_view.Document, "Set display style"))
+            {
+                transaction.Start();
+                m_view.DisplayStyle = value;
+                transaction.Commit();
+            }
+        }
+    }
+
     /// <summary>
     /// Resolution of printing and exporting relative to the screen (not kept).
     /// </summary>
@@ -79,6 +128,25 @@ public class RenderSettings
         RenderModeOverride = stored.RenderModeOverride;
         PointSizePercentage = stored.PointSizePercentage;
         PointCloudProperties = stored.PointCloudProperties;
+        CopyDisplaySettingsFrom(stored);
+        ColorMap = stored.ColorMap;
+    }
+
+    /// <summary>
+    /// Back to the default brightness, contrasts and X-ray colours.
+    /// </summary>
+    public void ResetDisplaySettings()
+    {
+        CopyDisplaySettingsFrom(new RenderSettings(m_view));
+    }
+
+    private void CopyDisplaySettingsFrom(RenderSettings other)
+    {
+        Brightness = other.Brightness;
+        Contrast = other.Contrast;
+        ContrastXRay = other.ContrastXRay;
+        TomographicColor = other.TomographicColor;
+        UseCloudColorsInTomographicRenderModes = other.UseCloudColorsInTomographicRenderModes;
     }
 
     // needs a running transaction
@@ -167,6 +235,57 @@ public class RenderSettingsViewModel : INotifyPropertyChanged
     {
         get => m_renderSettings?.PointSizePercentage ?? 50;
         set => Set(s => s.PointSizePercentage = value, nameof(PointSizePercentage));
+    }
+
+    public double Brightness
+    {
+        get => m_renderSettings?.Brightness ?? 0.0;
+        set => Set(s => s.Brightness = (float)value, nameof(Brightness));
+    }
+
+    public double Contrast
+    {
+        get => m_renderSettings?.Contrast ?? 1.0;
+        set => Set(s => s.Contrast = (float)value, nameof(Contrast));
+    }
+
+    public double ContrastXRay
+    {
+        get => m_renderSettings?.ContrastXRay ?? 0.5;
+        set => Set(s => s.ContrastXRay = (float)value, nameof(ContrastXRay));
+    }
+
+    public Color TomographicColor
+    {
+        get
+        {
+            uint argb = m_renderSettings?.TomographicColor ?? 0xFFFFFFFF;
+            return Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
+        }
+        set => Set(s => s.TomographicColor = (uint)value.A << 24 | (uint)value.R << 16 | (uint)value.G << 8 | value.B, nameof(TomographicColor));
+    }
+
+    public bool UseCloudColorsInTomographicRenderModes
+    {
+        get => m_renderSettings?.UseCloudColorsInTomographicRenderModes ?? false;
+        set => Set(s => s.UseCloudColorsInTomographicRenderModes = value, nameof(UseCloudColorsInTomographicRenderModes));
+    }
+
+    public DisplayStyle DisplayStyle
+    {
+        get => m_renderSettings?.DisplayStyle ?? default;
+        set => Set(s => s.DisplayStyle = value, nameof(DisplayStyle));
+    }
+
+    /// <summary>
+    /// Back to the default display settings of the view.
+    /// </summary>
+    public void Reset()
+    {
+        if (m_renderSettings == null)
+            return;
+        m_renderSettings.ResetDisplaySettings();
+        OnPropertyChanged(null);
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.DirectContext3D;
@@ -24,6 +25,11 @@ namespace PointStreamRevit
 		private Transform m_transform = Transform.Identity;
 
 		public RenderSettings m_renderSettings;
+
+		/// <summary>
+		/// The point clouds the view's renderer draws (set by their ViewRenderer).
+		/// </summary>
+		public IEnumerable<CLI.Pointcloud> Pointclouds { get; set; } = new List<CLI.Pointcloud>();
 
 		public RevitRenderServer(UIView uiView, CLI.IRenderer renderer, RenderSettings renderSettings)
 		{
@@ -84,6 +90,16 @@ namespace PointStreamRevit
 			{
 				pointCloudRenderer.setViewport(width, height);
 				pointCloudRenderer.setRenderMode(m_renderSettings.EffectiveRenderMode);
+				pointCloudRenderer.setBrightness(m_renderSettings.Brightness);
+				pointCloudRenderer.setContrast(m_renderSettings.Contrast);
+				SetPointcloudColors(m_renderSettings.EffectiveRenderMode);
+				if (m_renderSettings.EffectiveRenderMode == CLI.RenderMode.DistanceToMesh)
+				{
+					// the distances of the colour map's range, its pass/fail band and its warn band
+					UIComponents.ColorMapModel colorMap = m_renderSettings.ColorMap;
+					pointCloudRenderer.setColorizationRange(new CLI.Vector3(colorMap.MinDistance, colorMap.MinDistancePassFail, colorMap.MinDistanceWarn),
+						new CLI.Vector3(colorMap.MaxDistance, colorMap.MaxDistancePassFail, colorMap.MaxDistanceWarn), colorMap.ColorMap);
+				}
 				pointCloudRenderer.setPointSize(m_renderSettings.PointSizePercentage / 100.0f * MaxPointSizeInPixels * m_renderSettings.DpiScale);
 				if (orientation != null)
 					pointCloudRenderer.setCameraPose(ToVector(orientation.EyePosition), ToVector(orientation.ForwardDirection), ToVector(orientation.UpDirection));
@@ -101,6 +117,19 @@ namespace PointStreamRevit
 					panoRenderer.setCameraPose(CLI.Vector3.Zero, ToVector(forward), ToVector(up));
 				}
 				Render(panoRenderer.render, panoRenderer.needsRedraw, panoRenderer.getColorImage, width, height);
+			}
+		}
+
+		// X-ray modes draw every point cloud in the X-ray colour, or in its own colour
+		private void SetPointcloudColors(CLI.RenderMode renderMode)
+		{
+			bool xRayColor = (renderMode == CLI.RenderMode.Tomo || renderMode == CLI.RenderMode.TomoPreview) && !m_renderSettings.UseCloudColorsInTomographicRenderModes;
+			foreach (CLI.Pointcloud pointcloud in Pointclouds)
+			{
+				pointcloud.TomographicContrast = m_renderSettings.ContrastXRay;
+				PointCloudProperties props = m_renderSettings.GetPointCloudProperties(pointcloud.name());
+				if (props != null)
+					pointcloud.UniformColor = xRayColor ? m_renderSettings.TomographicColor : props.UniformColor;
 			}
 		}
 

@@ -18,6 +18,7 @@ namespace PointStreamRevit
 			m_renderer = renderer;
 			m_revitRenderServer = drawingServer;
 			m_addedPointCloudInstanceIds = new Dictionary<ElementId, CLI.Pointcloud>();
+			m_revitRenderServer.Pointclouds = m_addedPointCloudInstanceIds.Values;
 		}
 
 		public void SetTransformPointcloud(ElementId pointCloudInstanceId, Transform transform)

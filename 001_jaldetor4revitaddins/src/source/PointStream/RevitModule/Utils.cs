@@ -191,12 +191,23 @@ public static class TransformUtils
     };
 
     var trace = rotationMatrix[0, 0] + rotationMatrix[1, 1] + rotationMatrix[2, 2];
-    var angle = Math.Acos((trace - 1) / 2);
+    var angle = Math.Acos(Math.Clamp((trace - 1) / 2, -1, 1));
 
     var sinAngle = Math.Sin(angle);
-    if (Math.Abs(sinAngle) < 1e-6)
+    if (Math.Abs(sinAngle) < 1e-6 && angle < Math.PI / 2)
     {
       decomposition.Rotation = (XYZ.BasisX, 0);
+    }
+    else if (Math.Abs(sinAngle) < 1e-6)
+    {
+      // half turn: R + I = 2 axis axis^T, so its longest column lies along the axis
+      var columns = new[]
+      {
+        new XYZ(rotationMatrix[0, 0] + 1, rotationMatrix[1, 0], rotationMatrix[2, 0]),
+        new XYZ(rotationMatrix[0, 1], rotationMatrix[1, 1] + 1, rotationMatrix[2, 1]),
+        new XYZ(rotationMatrix[0, 2], rotationMatrix[1, 2], rotationMatrix[2, 2] + 1)
+      };
+      decomposition.Rotation = (columns.OrderBy(c => c.GetLength()).Last().Normalize(), angle);
     }
     else
     {
