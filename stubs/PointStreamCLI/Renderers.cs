@@ -2,8 +2,8 @@
 // No renderer is rebuilt here. Both keep what they are set to and hand it back; a state change makes needsRedraw() true
 // until render(), and every frame is drawn in the background colour (getColorImage, writePngImage).
 // The point-cloud renderer keeps its clouds and picks among their points in its frame: a cloud's local coordinates times
-// its unitScale() through its matrix, then the renderer's model matrix. Position picks search a sphere around the
-// position; their tolerances, and pickPlane's window, count pick cells of PickCellSize. Screen picks project the points
+// its unitScale() through its matrix, then the renderer's model matrix. Position picks take and give metres (that frame
+// without the cloud's unit scale) and search a sphere around the position; their tolerances, and pickPlane's window, count pick cells of PickCellSize. Screen picks project the points
 // with the camera and take the nearest to the eye within the pixel tolerance.
 // The panorama renderer hands out its panorama's pixels as points (see getNextPointChunk).
 using System;
@@ -394,7 +394,7 @@ namespace CLI
             {
                 if (window.inside(p))
                     points.Add(p);
-            });
+            }, true);
             if (points.Count < 3)
                 return null;
 
@@ -447,7 +447,7 @@ namespace CLI
                     best = p;
                     bestDistance = distance;
                 }
-            });
+            }, true);
             return best;
         }
 
@@ -455,7 +455,7 @@ namespace CLI
         /// Hands visit every point of the visible clouds in the renderer's frame, skipping the octree cells (given by their
         /// eight corners in the frame) mayHold turns down.
         /// </summary>
-        private void visitPoints(Func<Vector3[], bool> mayHold, Action<Vector3> visit)
+        private void visitPoints(Func<Vector3[], bool> mayHold, Action<Vector3> visit, bool inMeters = false)
         {
             IntPtr buffer = Marshal.AllocHGlobal(16);
             try
@@ -465,6 +465,12 @@ namespace CLI
                     if (!cloud.Visible)
                         continue;
                     Func<Vector3, Vector3> frame = frameOf(cloud);
+                    if (inMeters)
+                    {
+                        // Position picks are in metres (PickHelper): the frame without the cloud's unit scale.
+                        Func<Vector3, Vector3> scaled = frame;
+                        frame = p => (1.0 / cloud.unitScale()) * scaled(p);
+                    }
                     // The filter takes no point, so one call reads the whole query.
                     cloud.createPointCloudQuery(new Visitor(box => mayHold(corners(box, frame)), p => visit(frame(p))), -1, 0).readPoints(buffer, 1);
                 }

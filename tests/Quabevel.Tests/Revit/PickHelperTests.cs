@@ -52,7 +52,7 @@ namespace Quabevel.Tests.Revit
             Assert.That(result.CanRetry, Is.False);
         }
     
-        /// <summary>The active view's renderer showing the test cloud, moved so that its first point lies at the origin.</summary>
+        /// <summary>The active view's renderer showing the test cloud, moved so that its first point lies on the view's work plane (z = 0).</summary>
         private void ShowCloudInActiveView()
         {
             var firstPoint = PotreeTestData.Nodes[0].Points[0].ToXYZ();
@@ -60,7 +60,7 @@ namespace Quabevel.Tests.Revit
             _addIn.Modify("Add point cloud", () =>
             {
                 var type = PointCloudType.Create(_addIn.Document, PointStreamEngine.EngineIdentifier, "scan");
-                instance = PointCloudInstance.Create(_addIn.Document, type.Id, Transform.CreateTranslation(-firstPoint));
+                instance = PointCloudInstance.Create(_addIn.Document, type.Id, Transform.CreateTranslation(new XYZ(0, 0, -firstPoint.Z)));
             });
             var uiApp = _addIn.Host.UIApplication;
             var view = _addIn.Document.ActiveView;
@@ -74,12 +74,13 @@ namespace Quabevel.Tests.Revit
         public void PickOnThePointCloud_GivesThePointHit()
         {
             ShowCloudInActiveView();
-            _addIn.Host.AnswerPick(new XYZ(0.001, 0, 0));
+            var firstPoint = PotreeTestData.Nodes[0].Points[0].ToXYZ();
+            _addIn.Host.AnswerPick(new XYZ(firstPoint.X + 0.001, firstPoint.Y, 0));
 
             var result = Pick();
 
             Assert.That(result.Succeeded, Is.True);
-            Assert.That(result.Result.GetLength(), Is.LessThan(1e-6));
+            Assert.That((result.Result - new XYZ(firstPoint.X, firstPoint.Y, 0)).GetLength(), Is.LessThan(1e-5));
         }
 
         [Test]
