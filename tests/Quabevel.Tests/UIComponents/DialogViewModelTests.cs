@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using NUnit.Framework;
 using UIComponents;
 using UIComponents.AssignPointClouds;
@@ -112,6 +114,17 @@ namespace Quabevel.Tests.UIComponentsTests
             sameCloud.IsSelected = false;
             model.UpdateResultSet(sameCloud);
             Assert.That(model.GetSelectedItems(), Is.Empty);
+        }
+
+        // Past these checks PrepareInsertAsync asks ProjectSourcesManager.Instance, whose constructor needs WPF at run time.
+        [TestCase("", "Please enter a URL")]
+        [TestCase("ftp://example.com/cloud/metadata.json", "Please enter a valid URL")]
+        [TestCase("example.com/cloud", "Please enter a valid URL")]
+        public async Task InsertUrl_RefusesWhatIsNoWebAddress(string url, string message)
+        {
+            var service = new InsertUrlService();
+            Assert.That(await service.PrepareInsertAsync(url, CancellationToken.None), Is.False);
+            Assert.That((service.HasError, service.ErrorMessage), Is.EqualTo((true, message)));
         }
     }
 }
