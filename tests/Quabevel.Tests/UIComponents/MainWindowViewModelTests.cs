@@ -53,14 +53,7 @@ namespace Quabevel.Tests.UIComponentsTests
         {
             // The window's licence check (FirstLicenseWindow.Check) asks the CLI licence stand-in, which refuses.
             _dialog.Setup(d => d.RequestLicenseCheck()).Returns(() => new CLI.QuabevelForRevitLicenseCheck().check() == CLI.LicenseCheckResult.OK);
-            try
-            {
-                await Insert(nameof(MainWindowViewModel.InsertCenterToCenterCommand));
-            }
-            catch (NotImplementedException)
-            {
-                Assert.Ignore("Waits on the CLI stand-in: QuabevelForRevitLicenseCheck.check()");
-            }
+            await Insert(nameof(MainWindowViewModel.InsertCenterToCenterCommand));
 
             Assert.That(_vm.Result, Is.Null);
             _dialog.Verify(d => d.RequestClose(It.IsAny<bool>()), Times.Never);
