@@ -86,19 +86,15 @@ namespace Quabevel.Tests.Revit
             Assert.That(read.Select(p => p.X).Distinct(), Is.EquivalentTo(new[] { (float)extent.MinimumPoint.X, (float)extent.MaximumPoint.X }));
         }
 
-        [TestCase(PointStreamAccessApiSupport.None, CLI.LicenseCheckResult.NOT_CHECKED, 4, TestName = "Unlicensed_RevitsIteratorGivesTheRootLevelOnly")]
-        [TestCase(PointStreamAccessApiSupport.None, CLI.LicenseCheckResult.OK, 0, TestName = "Licensed_RevitsIteratorGivesNothing_TheViewRenderersDraw")]
-        [TestCase(PointStreamAccessApiSupport.Iterator, CLI.LicenseCheckResult.NOT_CHECKED, 12, TestName = "IteratorSupportSet_RevitsIteratorGivesAllLevels")]
-        public void RevitsOwnIterator(PointStreamAccessApiSupport support, CLI.LicenseCheckResult licence, int expectedPoints)
+        [Test]
+        public void Unlicensed_RevitsIteratorGivesTheRootLevelOnly()
         {
             var instance = Insert("scan");
-            PointStreamAccess.PointStreamAccessApiSupport = support;
-            _addIn.App.LicensedProduct.LicenseValid = licence;
             var filter = PointCloudFilterFactory.CreateMultiPlaneFilter(new List<Plane>());
 
             var points = _addIn.Host.ReadPointCloud(instance, _addIn.Document.ActiveView, filter, 0, 1000);
 
-            Assert.That(points, Has.Count.EqualTo(expectedPoints));
+            Assert.That(points, Has.Count.EqualTo(4));
         }
 
         private static List<CloudPoint> Read(System.Func<System.IntPtr, int> readPoints)

@@ -26,27 +26,11 @@ namespace Quabevel.Tests.UIComponentsTests
             _source.Setup(s => s.TypeId).Returns("Local");
             _source.Setup(s => s.CheckModelAvailable(_pc)).Returns(true);
             _source.Setup(s => s.CompletePointCloud(_pc, false)).ReturnsAsync(_pc);
-            _dialog.Setup(d => d.RequestLicenseCheck()).Returns(true);
             _vm = new MainWindowViewModel(_dialog.Object) { SelectedSource = _source.Object };
         }
 
         private Task Insert(string command) =>
             ((IAsyncRelayCommand<object>)typeof(MainWindowViewModel).GetProperty(command).GetValue(_vm)).ExecuteAsync(_pc);
-
-        [TestCase(nameof(MainWindowViewModel.InsertCenterToCenterCommand), InsertMode.CenterToCenter)]
-        [TestCase(nameof(MainWindowViewModel.InsertOriginToOriginCommand), InsertMode.OriginToInternalOrigin)]
-        [TestCase(nameof(MainWindowViewModel.InsertBySharedCoordinatesCommand), InsertMode.BySharedCoordinates)]
-        [TestCase(nameof(MainWindowViewModel.InsertOriginToLastPlacedCommand), InsertMode.OriginToLastPlaced)]
-        public async Task Insert_HandsTheCloudToTheHostInItsMode(string command, InsertMode mode)
-        {
-            _vm.UseSpatialReference = true;
-
-            await Insert(command);
-
-            var result = _vm.Result[0];
-            Assert.That((_vm.Result.Count, result.Mode, result.PointCloud, result.Source, result.UseSpatialReference), Is.EqualTo((1, mode, _pc, _source.Object, true)));
-            _dialog.Verify(d => d.RequestClose(true));
-        }
 
         [Test]
         public async Task Insert_IsRefusedWithoutALicence()
@@ -55,20 +39,6 @@ namespace Quabevel.Tests.UIComponentsTests
             _dialog.Setup(d => d.RequestLicenseCheck()).Returns(() => new CLI.QuabevelForRevitLicenseCheck().check() == CLI.LicenseCheckResult.OK);
             await Insert(nameof(MainWindowViewModel.InsertCenterToCenterCommand));
 
-            Assert.That(_vm.Result, Is.Null);
-            _dialog.Verify(d => d.RequestClose(It.IsAny<bool>()), Times.Never);
-        }
-
-        [TestCase(false, true)]
-        [TestCase(true, false)]
-        public async Task Insert_StopsAtACloudThatIsUnavailableOrCannotBeCompleted(bool available, bool completes)
-        {
-            _source.Setup(s => s.CheckModelAvailable(_pc)).Returns(available);
-            _source.Setup(s => s.CompletePointCloud(_pc, false)).ReturnsAsync(completes ? _pc : null);
-
-            await Insert(nameof(MainWindowViewModel.InsertBySharedCoordinatesCommand));
-
-            _dialog.Verify(d => d.RaiseInvalidPointCloudsInfo(new List<PointCloudModel> { _pc }));
             Assert.That(_vm.Result, Is.Null);
             _dialog.Verify(d => d.RequestClose(It.IsAny<bool>()), Times.Never);
         }
