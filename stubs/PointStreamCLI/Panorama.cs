@@ -27,7 +27,7 @@ namespace CLI
 
         public PanoramaLoader(string panoJsonPath)
         {
-            _image = new PanoramaImage(panoJsonPath, false);
+            _image = new PanoramaImage(panoJsonPath, true);
         }
 
         public string Name
@@ -50,7 +50,7 @@ namespace CLI
         {
             var preview = new BitmapImage();
             preview.BeginInit();
-            preview.UriSource = new Uri(_image.ImagePath);
+            preview.UriSource = new Uri(imagePath());
             preview.DecodePixelWidth = Math.Min(512, Math.Max(1, Width));
             preview.CacheOption = BitmapCacheOption.OnLoad;
             preview.EndInit();
@@ -61,7 +61,11 @@ namespace CLI
         internal PanoramaImage Image => _image;
 
         /// <summary>The image's pixels, BGRA32, row by row.</summary>
-        internal byte[] readColors() => readPixels(_image.ImagePath, PixelFormats.Bgra32, 4);
+        internal byte[] readColors() => readPixels(imagePath(), PixelFormats.Bgra32, 4);
+
+        /// <summary>The image's path: a missing image is reported when the loader loads, not when it is made.</summary>
+        private string imagePath() => File.Exists(_image.ImagePath) ? _image.ImagePath
+            : throw new FileNotFoundException("No .png or .jpg beside the panorama description", _image.ImagePath);
 
         /// <summary>The depth image's distances in millimetres, row by row; null if the panorama has none.</summary>
         internal ushort[] readDepths()
@@ -89,7 +93,7 @@ namespace CLI
     /// <summary>What a panorama's description file says of it.</summary>
     public class PanoramaImage
     {
-        /// <summary>Reads the description; unless headerOnly, the image beside it must be there too.</summary>
+        /// <summary>Reads the description; the image beside it is looked for, not read (a loader reads it).</summary>
         public PanoramaImage(string panoJsonPath, bool headerOnly)
         {
             using (JsonDocument doc = JsonDocument.Parse(File.ReadAllBytes(panoJsonPath)))
@@ -110,8 +114,6 @@ namespace CLI
             ImagePath = Path.ChangeExtension(Path.GetFullPath(panoJsonPath), ".png");
             if (!File.Exists(ImagePath))
                 ImagePath = Path.ChangeExtension(ImagePath, ".jpg");
-            if (!headerOnly && !File.Exists(ImagePath))
-                throw new FileNotFoundException("No .png or .jpg beside the panorama description", panoJsonPath);
         }
 
         public string Name { get; set; }

@@ -71,17 +71,20 @@ namespace CLI
 
             _referencePosition = world.mMin;
             _boundingBox = new BoundingBox(Vector3.Zero, world.mMax - world.mMin);
-            Matrix = System.Numerics.Matrix4x4.CreateTranslation((float)(world.mMin.X * scale), (float)(world.mMin.Y * scale), (float)(world.mMin.Z * scale));
+            Translation = scale * world.mMin;
         }
 
         /// <summary>How many points the renderer keeps of this cloud at most.</summary>
         internal long MaxPointCount { get; }
 
         /// <summary>
-        /// Maps the cloud's local coordinates times unitScale() to the renderer's frame (row vectors, as System.Numerics);
-        /// at first the translation by referencePosition() times unitScale().
+        /// Maps the cloud's local coordinates times unitScale(), moved by Translation, to the renderer's frame (row vectors,
+        /// as System.Numerics); at first the identity.
         /// </summary>
-        internal System.Numerics.Matrix4x4 Matrix { get; private set; }
+        internal System.Numerics.Matrix4x4 Matrix { get; private set; } = System.Numerics.Matrix4x4.Identity;
+
+        /// <summary>The translation by referencePosition() times unitScale(), kept in double until setMatrix replaces it.</summary>
+        internal Vector3 Translation { get; private set; }
 
         /// <summary>Locations of further attributes of the same octree (e.g. a visibility octree).</summary>
         internal IReadOnlyList<Location> ExternalAttributeLocations => _externalAttributeLocations;
@@ -125,6 +128,7 @@ namespace CLI
         public void setMatrix(System.Numerics.Matrix4x4 matrix)
         {
             Matrix = matrix;
+            Translation = Vector3.Zero;
         }
 
         public void addExternalAttributeLocation(Location location)

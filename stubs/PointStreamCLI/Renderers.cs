@@ -486,10 +486,15 @@ namespace CLI
         {
             System.Numerics.Matrix4x4 m = cloud.Matrix * _modelMatrix;
             double s = cloud.unitScale();
-            return p => new Vector3(
-                s * (p.X * m.M11 + p.Y * m.M21 + p.Z * m.M31) + m.M41,
-                s * (p.X * m.M12 + p.Y * m.M22 + p.Z * m.M32) + m.M42,
-                s * (p.X * m.M13 + p.Y * m.M23 + p.Z * m.M33) + m.M43);
+            Vector3 t = cloud.Translation;
+            return p =>
+            {
+                p = s * p + t;
+                return new Vector3(
+                    p.X * m.M11 + p.Y * m.M21 + p.Z * m.M31 + m.M41,
+                    p.X * m.M12 + p.Y * m.M22 + p.Z * m.M32 + m.M42,
+                    p.X * m.M13 + p.Y * m.M23 + p.Z * m.M33 + m.M43);
+            };
         }
 
         private static Vector3[] corners(BoundingBox box, Func<Vector3, Vector3> frame)

@@ -67,10 +67,10 @@ namespace UIComponents.ProjectSources
             IsInitialized = false;
         }
 
-        /// <summary>Releases the source when it is removed from the list.</summary>
+        /// <summary>Releases what the window started (tracking); the tree and sign-in stay, so its result can still be inserted.</summary>
         public void Destroy()
         {
-            Shutdown(true);
+            StopTrackChanges();
         }
 
         public void StartTrackChanges() { StartTrackChangesInternal(); }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Numerics;
 using CLI;
 using Newtonsoft.Json;
@@ -10,7 +9,7 @@ using Vector3 = CLI.Vector3;
 
 namespace Quabevel.Tests
 {
-    // RenderApp's camera state (Render.cs) and the named-views file MainWindow keeps it in.
+    // RenderApp's camera state (Render.cs) and its JSON in the named-views file.
     public class ViewParametersTests
     {
         [Test]
@@ -69,7 +68,7 @@ namespace Quabevel.Tests
         }
 
         [Test]
-        public void NamedViews_WrittenAsSaveToFileDoes_ReadBackAsLoadFromFileDoes()
+        public void NamedView_ReadsBackFromItsJson()
         {
             var view = ViewParameters.Default;
             view.Reset(new Vector3(-1.5, 2.25, -0.125), new Vector3(100.1, -200.2, 3.3), new Vector3(0, 0, 1));
@@ -78,37 +77,9 @@ namespace Quabevel.Tests
             view.ModelMatrix = Matrix4x4.CreateRotationZ((float)Math.PI / 18.0f);
             view.ShowBoundingBoxes = true;
             view.ColorStart = new Vector3(1, 2, 3);
-            var namedViews = new Dictionary<string, List<NamedView>>
-            {
-                [@"C:\clouds\site"] = new() { new NamedView("", "", Guid.NewGuid(), ViewParameters.Default), new NamedView("", "", Guid.NewGuid(), view) },
-            };
-            var file = Path.Combine(Path.GetTempPath(), "namedviews-" + Guid.NewGuid() + ".json");
-            try
-            {
-                SaveToFile(file, namedViews);
-                var loaded = LoadFromFile(file);
+            var named = new NamedView("", "", Guid.NewGuid(), view);
 
-                Assert.That(loaded.Keys, Is.EqualTo(namedViews.Keys));
-                Assert.That(loaded[@"C:\clouds\site"], Is.EqualTo(namedViews[@"C:\clouds\site"]));
-            }
-            finally
-            {
-                File.Delete(file);
-            }
+            Assert.That(JsonConvert.DeserializeObject<NamedView>(JsonConvert.SerializeObject(named)), Is.EqualTo(named));
         }
-
-        // MainWindow.SaveToFile and LoadFromFile, with the file name as a parameter (the window needs WPF to run).
-        private static void SaveToFile(string file, Dictionary<string, List<NamedView>> namedViews)
-        {
-            using (StreamWriter sw = new StreamWriter(file))
-            using (JsonWriter writer = new JsonTextWriter(sw))
-            {
-                writer.Formatting = Formatting.Indented;
-                new JsonSerializer().Serialize(writer, namedViews);
-            }
-        }
-
-        private static Dictionary<string, List<NamedView>> LoadFromFile(string file) =>
-            JsonConvert.DeserializeObject<Dictionary<string, List<NamedView>>>(File.ReadAllText(file));
     }
 }

@@ -29,6 +29,7 @@ namespace Quabevel.Tests.Revit
             App.m_renderSettingsViewModel = new RenderSettingsViewModel();
             SetPrivate("m_pointStreamEngine", Engine);
             SetPrivate("m_licensedProduct", new LicensedProduct(null, new List<RibbonPanel>()));
+            SetPrivate("m_viewEvents", new ViewEvents());
             PointCloudEngineRegistry.RegisterPointCloudEngine(PointStreamEngine.EngineIdentifier, Engine, false);
             PointStreamAccess.PointStreamAccessApiSupport = PointStreamAccessApiSupport.None;
             PointStreamAccess.PointStreamAccessMaxLevel = -1;

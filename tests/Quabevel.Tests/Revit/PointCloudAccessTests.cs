@@ -6,7 +6,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.PointClouds;
 using NUnit.Framework;
 using PointStreamRevit;
-using Quabevel.Tests.CliEngine;
 using UIComponents;
 
 namespace Quabevel.Tests.Revit

@@ -5,7 +5,6 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using NUnit.Framework;
 using PointStreamRevit;
-using Quabevel.Tests.CliEngine;
 using UIComponents;
 
 namespace Quabevel.Tests.Revit

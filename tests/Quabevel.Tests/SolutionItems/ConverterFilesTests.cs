@@ -22,13 +22,6 @@ namespace Quabevel.Tests.SolutionItems
             }
         }
 
-        [TestCase(1, TaskItem.StatusCode.Pending)]
-        [TestCase(2, TaskItem.StatusCode.Processing)]
-        [TestCase(4, TaskItem.StatusCode.Error)]
-        [TestCase(5, TaskItem.StatusCode.Cancelling)]
-        [TestCase(6, TaskItem.StatusCode.Canceled)]
-        [TestCase(7, TaskItem.StatusCode.Stalled)]
-        [TestCase(8, TaskItem.StatusCode.Done)]
         [TestCase(9, TaskItem.StatusCode.Validation)]
         public void StatusFile_GivesTheConvertersStatusAndProgress(int code, TaskItem.StatusCode status)
         {

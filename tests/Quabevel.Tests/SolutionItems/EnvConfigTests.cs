@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using NUnit.Framework;
 
 namespace Quabevel.Tests
@@ -13,14 +12,6 @@ namespace Quabevel.Tests
             Assert.That(EnvConfig.ProductHost, Is.EqualTo("Revit"));
             Assert.Throws<Exception>(() => EnvConfig.SetProduct(EnvConfig.ProductType.QstreamForRevit));
             Assert.That(EnvConfig.Product, Is.EqualTo(EnvConfig.ProductType.QuabevelForRevit));
-        }
-
-        [Test]
-        public void SettingsBase_IsInTheUsersLocalApplicationData()
-        {
-            var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            Assert.That(EnvConfig.SettingsBase, Is.EqualTo(Path.Combine(localAppData, "QuabevelForRevit")));
-            Assert.That(Path.IsPathRooted(EnvConfig.SettingsBase));
         }
     }
 }

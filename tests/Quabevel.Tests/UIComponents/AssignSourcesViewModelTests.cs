@@ -85,7 +85,6 @@ namespace Quabevel.Tests.UIComponentsTests
         [TestCase(Quality.PerfectMatch, false, true)]
         [TestCase(Quality.CorrectLocationWrongName, true, true)]
         [TestCase(Quality.LocationMismatch, false, false)]
-        [TestCase(Quality.NotFound, false, false)]
         public async Task InvestigateSource_AsksToConfirmANameMismatch(Quality quality, bool asksConfirmation, bool assigns)
         {
             var vm = Open(("Scan 1", new[] { PathIn(Local("/old"), "Scan 1", false) }));

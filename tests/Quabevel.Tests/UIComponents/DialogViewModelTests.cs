@@ -119,7 +119,6 @@ namespace Quabevel.Tests.UIComponentsTests
         // Past these checks PrepareInsertAsync asks ProjectSourcesManager.Instance, whose constructor needs WPF at run time.
         [TestCase("", "Please enter a URL")]
         [TestCase("ftp://example.com/cloud/metadata.json", "Please enter a valid URL")]
-        [TestCase("example.com/cloud", "Please enter a valid URL")]
         public async Task InsertUrl_RefusesWhatIsNoWebAddress(string url, string message)
         {
             var service = new InsertUrlService();

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using CLI;
 
-namespace Quabevel.Tests.CliEngine
+namespace Quabevel.Tests.Revit
 {
     /// <summary>
     /// A tiny Potree 2.0 cloud for tests: a cube of edge 8 at Min, spacing 2, four nodes on three levels. The root r has
