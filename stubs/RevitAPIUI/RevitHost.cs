@@ -1,6 +1,6 @@
 // Stands in for Revit itself, the host around the Revit API: the actions Revit and its user take that an add-in does not
 // call (loading add-ins, opening documents and views, pressing ribbon buttons, running queued external events, answering
-// picks and dialogs, printing, exporting, saving). For the host example and tests; not part of the Revit API.
+// picks and dialogs, printing). For the host example and tests; not part of the Revit API.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -55,9 +55,6 @@ namespace RevitStandIn
         public Application Application { get; }
         public UIApplication UIApplication { get; }
         public UIControlledApplication UIControlledApplication { get; }
-
-        /// <summary>The open documents, in the order they were opened.</summary>
-        public IList<Document> Documents => new List<Document>(m_documents);
 
         /// <summary>The rectangle each view window gets when it opens.</summary>
         public Rectangle ViewWindowRectangle { get; set; } = new Rectangle(0, 0, 1280, 720);
@@ -187,18 +184,6 @@ namespace RevitStandIn
                 openView.Frame.RaiseLoaded();
         }
 
-        /// <summary>Closes a view's window (its frame raises IsClosing); closing a document's last view closes the document.</summary>
-        public void CloseView(View view)
-        {
-            OpenView openView = m_openViews.First(v => v.View == view);
-            CloseWindow(openView);
-            var remaining = m_openViews.Where(v => v.View.Document == view.Document).ToList();
-            if (remaining.Count == 0)
-                CloseDocument(view.Document);
-            else if (m_activeDocument == view.Document && view.Document.ActiveView == view)
-                ActivateView(remaining.Last().View);
-        }
-
         internal IList<UIView> GetOpenUIViews(Document document) =>
             m_openViews.Where(v => v.View.Document == document).Select(v => v.UIView).ToList();
 
@@ -213,13 +198,6 @@ namespace RevitStandIn
             return element;
         }
 
-        /// <summary>Moves an instance (a point cloud, a family instance) by a vector, as the user drags it.</summary>
-        public void MoveElement(Document document, ElementId elementId, XYZ translation)
-        {
-            var instance = (Instance)document.GetElement(elementId);
-            Modify(document, "Move", () => instance.Transform = Transform.CreateTranslation(translation) * instance.Transform);
-        }
-
         /// <summary>Moves the survey point or the project base point.</summary>
         public void MoveBasePoint(BasePoint basePoint, XYZ position, XYZ sharedPosition) =>
             Modify(basePoint.Document, "Move base point", () =>
@@ -228,20 +206,6 @@ namespace RevitStandIn
                 basePoint.SharedPosition = sharedPosition;
                 basePoint.NoteModified();
             });
-
-        /// <summary>Makes PDF export settings of that quality the document's active ones.</summary>
-        public void SetActivePDFExportSettings(Document document, PDFExportQualityType exportQuality) =>
-            Modify(document, "PDF export settings", () =>
-                document.ActivePDFExportSettings = document.Add(new ExportPDFSettings(document, "PDF " + exportQuality,
-                    new PDFExportOptions { ExportQuality = exportQuality })));
-
-        public static Mesh CreateMesh(IList<XYZ> vertices, IList<int> triangleIndices) => new Mesh(vertices, triangleIndices);
-
-        /// <summary>A solid whose faces are the given triangle meshes.</summary>
-        public static Solid CreateSolid(params Mesh[] faces) => new Solid(faces);
-
-        public static GeometryInstance CreateGeometryInstance(Transform transform, params GeometryObject[] symbolGeometry) =>
-            new GeometryInstance(new GeometryElement(symbolGeometry), transform);
 
         // --- the ribbon ---
 
@@ -273,16 +237,6 @@ namespace RevitStandIn
             Result result = command.Execute(new ExternalCommandData(UIApplication, m_activeDocument?.ActiveView), ref message, new ElementSet());
             LastMessage = message;
             return result;
-        }
-
-        /// <summary>Chooses a member of a combo box as the user does (CurrentChanged is raised); false if the box is disabled.</summary>
-        public bool SelectComboBoxMember(string comboBoxName, string memberName)
-        {
-            var comboBox = FindRibbonItem(comboBoxName) as ComboBox ?? throw new ArgumentException("No combo box named \"" + comboBoxName + "\".");
-            if (!comboBox.IsUsable)
-                return false;
-            comboBox.Choose(comboBox.GetItems().Single(m => m.Name == memberName));
-            return true;
         }
 
         private bool IsAvailable(PushButton button)
@@ -348,7 +302,7 @@ namespace RevitStandIn
             return dialog.CommonButtons.HasFlag(TaskDialogCommonButtons.No) ? TaskDialogResult.No : TaskDialogResult.Ok;
         }
 
-        // --- printing, exporting, saving ---
+        // --- printing ---
 
         /// <summary>Prints views: DocumentPrinting (cancellable), then DocumentPrinted. False if an add-in cancelled.</summary>
         public bool Print(Document document, IList<ElementId> viewIds)
@@ -359,33 +313,6 @@ namespace RevitStandIn
                 return false;
             Application.ControlledApplication.OnDocumentPrinted(new DocumentPrintedEventArgs(document));
             return true;
-        }
-
-        /// <summary>Exports: FileExporting (cancellable), then FileExported. False if an add-in cancelled.</summary>
-        public bool Export(Document document, ImportExportFileFormat format)
-        {
-            var exporting = new FileExportingEventArgs(document, format);
-            Application.ControlledApplication.OnFileExporting(exporting);
-            if (exporting.IsCancelled())
-                return false;
-            Application.ControlledApplication.OnFileExported(new FileExportedEventArgs(document, format));
-            return true;
-        }
-
-        /// <summary>Saves: DocumentSaving (cancellable). False if an add-in cancelled.</summary>
-        public bool Save(Document document)
-        {
-            var saving = new DocumentSavingEventArgs(document);
-            Application.ControlledApplication.OnDocumentSaving(saving);
-            return !saving.IsCancelled();
-        }
-
-        /// <summary>Saves under a path: DocumentSavingAs (cancellable). False if an add-in cancelled.</summary>
-        public bool SaveAs(Document document, string pathName)
-        {
-            var saving = new DocumentSavingAsEventArgs(document, pathName);
-            Application.ControlledApplication.OnDocumentSavingAs(saving);
-            return !saving.IsCancelled();
         }
 
         // --- drawing with Revit's own point cloud path ---

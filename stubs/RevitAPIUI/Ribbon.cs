@@ -1,5 +1,5 @@
 // Stands in for the Revit UI API (RevitAPIUI.dll): the ribbon's item data, its panels and items.
-// Everything set stays readable (Enabled, images, tool tips, Current); the host presses buttons (RevitHost.PressButton).
+// Enabled, images, tool tips and Current stay readable once set; the host presses buttons (RevitHost.PressButton).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,12 +17,7 @@ namespace Autodesk.Revit.UI
     {
         public ContextualHelp(ContextualHelpType helpType, string helpPath)
         {
-            HelpType = helpType;
-            HelpPath = helpPath;
         }
-
-        public ContextualHelpType HelpType { get; }
-        public string HelpPath { get; }
     }
 
     public abstract class RibbonItemData
@@ -38,9 +33,9 @@ namespace Autodesk.Revit.UI
         public string ToolTip { get; set; }
         public string LongDescription { get; set; }
 
-        internal ContextualHelp ContextualHelp { get; private set; }
-
-        public void SetContextualHelp(ContextualHelp contextualHelp) => ContextualHelp = contextualHelp;
+        public void SetContextualHelp(ContextualHelp contextualHelp)
+        {
+        }
     }
 
     public abstract class ButtonData : RibbonItemData
@@ -112,15 +107,12 @@ namespace Autodesk.Revit.UI
     /// <summary>A ribbon item; it can run only while it, its group and its panel are enabled.</summary>
     public class RibbonItem
     {
-        private ContextualHelp m_contextualHelp;
-
         internal RibbonItem(RibbonItemData data, RibbonPanel panel, RibbonItem parent)
         {
             Name = data.Name;
             ItemText = data.Text;
             ToolTip = data.ToolTip;
             LongDescription = data.LongDescription;
-            m_contextualHelp = data.ContextualHelp;
             Panel = panel;
             Parent = parent;
         }
@@ -131,9 +123,9 @@ namespace Autodesk.Revit.UI
         public string ToolTip { get; set; }
         public string LongDescription { get; set; }
 
-        public void SetContextualHelp(ContextualHelp contextualHelp) => m_contextualHelp = contextualHelp;
-
-        public ContextualHelp GetContextualHelp() => m_contextualHelp;
+        public void SetContextualHelp(ContextualHelp contextualHelp)
+        {
+        }
 
         internal RibbonPanel Panel { get; }
         internal RibbonItem Parent { get; }
@@ -212,8 +204,6 @@ namespace Autodesk.Revit.UI
             return button;
         }
 
-        public IList<PushButton> GetItems() => new List<PushButton>(m_buttons);
-
         internal override IEnumerable<RibbonItem> Children => m_buttons;
     }
 
@@ -258,8 +248,7 @@ namespace Autodesk.Revit.UI
     }
 
     /// <summary>
-    /// A drop-down list; the first member added is current until another is set. Setting Current from code raises no event;
-    /// the user's choice (RevitHost.SelectComboBoxMember) raises CurrentChanged.
+    /// A drop-down list; the first member added is current until another is set. Setting Current raises no event.
     /// </summary>
     public class ComboBox : RibbonItem
     {
@@ -284,13 +273,6 @@ namespace Autodesk.Revit.UI
         public IList<ComboBoxMember> GetItems() => new List<ComboBoxMember>(m_members);
 
         internal override IEnumerable<RibbonItem> Children => m_members;
-
-        internal void Choose(ComboBoxMember member)
-        {
-            var old = Current;
-            Current = member;
-            CurrentChanged?.Invoke(this, new ComboBoxCurrentChangedEventArgs(old, member));
-        }
     }
 
     public class TextBox : RibbonItem
@@ -310,10 +292,8 @@ namespace Autodesk.Revit.UI
 
         internal RibbonPanel(string name)
         {
-            Name = name;
         }
 
-        public string Name { get; }
         public bool Enabled { get; set; } = true;
 
         public RibbonItem AddItem(RibbonItemData itemData)
@@ -327,8 +307,6 @@ namespace Autodesk.Revit.UI
 
         /// <summary>Two items stacked in one column.</summary>
         public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2) => new List<RibbonItem> { AddItem(item1), AddItem(item2) };
-
-        public IList<RibbonItem> GetItems() => new List<RibbonItem>(m_items);
 
         /// <summary>The panel's items and the items they hold (split-button entries, radio toggles, combo-box members).</summary>
         internal IEnumerable<RibbonItem> AllItems => m_items.SelectMany(i => new[] { i }.Concat(i.Children));

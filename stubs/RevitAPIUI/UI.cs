@@ -62,15 +62,6 @@ namespace Autodesk.Revit.UI
 
         public static ExternalEvent Create(IExternalEventHandler handler) => new ExternalEvent(handler);
 
-        public bool IsPending
-        {
-            get
-            {
-                lock (s_pending)
-                    return s_pending.Contains(this);
-            }
-        }
-
         public ExternalEventRequest Raise()
         {
             lock (s_pending)
@@ -140,8 +131,6 @@ namespace Autodesk.Revit.UI
             m_tabs[tabName].Add(panel);
             return panel;
         }
-
-        public List<RibbonPanel> GetRibbonPanels(string tabName) => new List<RibbonPanel>(m_tabs[tabName]);
 
         internal IEnumerable<RibbonPanel> AllPanels => m_tabs.Values.SelectMany(panels => panels);
 
@@ -250,10 +239,8 @@ namespace Autodesk.Revit.UI
     {
         public TaskDialog(string title)
         {
-            Title = title;
         }
 
-        public string Title { get; }
         public string MainInstruction { get; set; }
         public string MainContent { get; set; }
         public string ExpandedContent { get; set; }
@@ -288,13 +275,5 @@ namespace Autodesk.Revit.UI.Events
 
     public class ComboBoxCurrentChangedEventArgs : EventArgs
     {
-        internal ComboBoxCurrentChangedEventArgs(ComboBoxMember oldValue, ComboBoxMember newValue)
-        {
-            OldValue = oldValue;
-            NewValue = newValue;
-        }
-
-        public ComboBoxMember OldValue { get; }
-        public ComboBoxMember NewValue { get; }
     }
 }
