@@ -155,12 +155,6 @@ namespace Autodesk.Revit.UI
             m_data = data;
         }
 
-        public ImageSource Image
-        {
-            get => m_data.Image;
-            set => m_data.Image = value;
-        }
-
         public ImageSource LargeImage
         {
             get => m_data.LargeImage;
