@@ -142,10 +142,8 @@ namespace Autodesk.Revit.DB.Events
         internal DocumentSavingAsEventArgs(Document document, string pathName) : base(true)
         {
             Document = document;
-            PathName = pathName;
         }
 
         public Document Document { get; }
-        public string PathName { get; }
     }
 }

@@ -46,8 +46,6 @@ namespace Autodesk.Revit.DB.ExternalService
         public void AddServer(IExternalServer server) => Servers.Add(server.GetServerId(), server);
 
         public void RemoveServer(Guid serverId) => Servers.Remove(serverId);
-
-        public IList<Guid> GetRegisteredServerIds() => new List<Guid>(Servers.Keys);
     }
 
     /// <summary>A service that runs several of its servers: the active ones.</summary>

@@ -148,14 +148,10 @@ namespace Autodesk.Revit.DB
         private Plane(XYZ origin, XYZ xVec, XYZ yVec)
         {
             Origin = origin;
-            XVec = xVec;
-            YVec = yVec;
             Normal = xVec.CrossProduct(yVec);
         }
 
         public XYZ Origin { get; }
-        public XYZ XVec { get; }
-        public XYZ YVec { get; }
         public XYZ Normal { get; }
 
         public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin)

@@ -58,7 +58,7 @@ namespace Autodesk.Revit.DB
         public PDFExportQualityType ExportQuality { get; set; }
     }
 
-    /// <summary>Named PDF export settings kept in the document; the host marks one as active.</summary>
+    /// <summary>Named PDF export settings kept in the document.</summary>
     public class ExportPDFSettings : Element
     {
         private readonly PDFExportOptions m_options;
