@@ -47,6 +47,10 @@ namespace Autodesk.Revit.ApplicationServices
         internal void OnDocumentChanged(DocumentChangedEventArgs e) => DocumentChanged?.Invoke(m_application, e);
         internal void OnDocumentPrinting(DocumentPrintingEventArgs e) => DocumentPrinting?.Invoke(m_application, e);
         internal void OnDocumentPrinted(DocumentPrintedEventArgs e) => DocumentPrinted?.Invoke(m_application, e);
+        internal void OnFileExporting(FileExportingEventArgs e) => FileExporting?.Invoke(m_application, e);
+        internal void OnFileExported(FileExportedEventArgs e) => FileExported?.Invoke(m_application, e);
+        internal void OnDocumentSaving(DocumentSavingEventArgs e) => DocumentSaving?.Invoke(m_application, e);
+        internal void OnDocumentSavingAs(DocumentSavingAsEventArgs e) => DocumentSavingAs?.Invoke(m_application, e);
     }
 }
 

@@ -1,6 +1,6 @@
 // Stands in for Revit itself, the host around the Revit API: the actions Revit and its user take that an add-in does not
 // call (loading add-ins, opening documents and views, pressing ribbon buttons, running queued external events, answering
-// picks and dialogs, printing). For the host example and tests; not part of the Revit API.
+// picks and dialogs, printing, exporting, saving, closing views). For the host example and tests; not part of the Revit API.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -184,6 +184,18 @@ namespace RevitStandIn
                 openView.Frame.RaiseLoaded();
         }
 
+        /// <summary>Closes a view's window (its frame raises IsClosing); closing a document's last view closes the document.</summary>
+        public void CloseView(View view)
+        {
+            OpenView openView = m_openViews.First(v => v.View == view);
+            CloseWindow(openView);
+            var remaining = m_openViews.Where(v => v.View.Document == view.Document).ToList();
+            if (remaining.Count == 0)
+                CloseDocument(view.Document);
+            else if (m_activeDocument == view.Document && view.Document.ActiveView == view)
+                ActivateView(remaining.Last().View);
+        }
+
         internal IList<UIView> GetOpenUIViews(Document document) =>
             m_openViews.Where(v => v.View.Document == document).Select(v => v.UIView).ToList();
 
@@ -302,7 +314,7 @@ namespace RevitStandIn
             return dialog.CommonButtons.HasFlag(TaskDialogCommonButtons.No) ? TaskDialogResult.No : TaskDialogResult.Ok;
         }
 
-        // --- printing ---
+        // --- printing, exporting, saving ---
 
         /// <summary>Prints views: DocumentPrinting (cancellable), then DocumentPrinted. False if an add-in cancelled.</summary>
         public bool Print(Document document, IList<ElementId> viewIds)
@@ -313,6 +325,33 @@ namespace RevitStandIn
                 return false;
             Application.ControlledApplication.OnDocumentPrinted(new DocumentPrintedEventArgs(document));
             return true;
+        }
+
+        /// <summary>Exports: FileExporting (cancellable), then FileExported. False if an add-in cancelled.</summary>
+        public bool Export(Document document, ImportExportFileFormat format)
+        {
+            var exporting = new FileExportingEventArgs(document, format);
+            Application.ControlledApplication.OnFileExporting(exporting);
+            if (exporting.IsCancelled())
+                return false;
+            Application.ControlledApplication.OnFileExported(new FileExportedEventArgs(document, format));
+            return true;
+        }
+
+        /// <summary>Saves: DocumentSaving (cancellable). False if an add-in cancelled.</summary>
+        public bool Save(Document document)
+        {
+            var saving = new DocumentSavingEventArgs(document);
+            Application.ControlledApplication.OnDocumentSaving(saving);
+            return !saving.IsCancelled();
+        }
+
+        /// <summary>Saves under a path: DocumentSavingAs (cancellable). False if an add-in cancelled.</summary>
+        public bool SaveAs(Document document, string pathName)
+        {
+            var saving = new DocumentSavingAsEventArgs(document, pathName);
+            Application.ControlledApplication.OnDocumentSavingAs(saving);
+            return !saving.IsCancelled();
         }
 
         // --- drawing with Revit's own point cloud path ---

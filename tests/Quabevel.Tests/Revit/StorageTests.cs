@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.DB.Structure;
 using NUnit.Framework;
 using PointStreamRevit;
@@ -78,16 +80,20 @@ namespace Quabevel.Tests.Revit
             Assert.That(_addIn.Document.GetElement(panoCam.Id), Is.Null);
         }
 
-        [Test]
-        public void ViewSettings_AreSavedWithTheDocument_AndReadBackPerView()
+        [TestCase(false)]
+        [TestCase(true)]
+        public void ViewSettings_AreSavedWithTheDocument_AndReadBackPerView(bool saveAs)
         {
+            var events = _addIn.Host.UIControlledApplication.ControlledApplication;
+            events.DocumentSaving += (EventHandler<DocumentSavingEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<DocumentSavingEventArgs>), _addIn.App, "OnDocumentSaving");
+            events.DocumentSavingAs += (EventHandler<DocumentSavingAsEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<DocumentSavingAsEventArgs>), _addIn.App, "OnDocumentSavingAs");
             View view = _addIn.Document.ActiveView;
             var settings = _addIn.DocumentData.m_renderSettings[view.Id] = new RenderSettings(view);
             settings.Hidden = true;
             settings.RenderMode = CLI.RenderMode.Scan;
             settings.SetPointCloudProperties("scan", new PointCloudProperties { PrettyName = "scan", Visible = false, UniformColor = 0xFF00FF00 });
 
-            _addIn.Modify("Saving", () => _addIn.DocumentData.Serialize(_addIn.Document));
+            Assert.That(saveAs ? _addIn.Host.SaveAs(_addIn.Document, "project.rvt") : _addIn.Host.Save(_addIn.Document), Is.True);
             var reread = new RenderSettings(view);
             reread.Deserialize();
 
