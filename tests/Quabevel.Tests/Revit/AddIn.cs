@@ -38,6 +38,10 @@ namespace Quabevel.Tests.Revit
 
         public DocumentData DocumentData => App.m_docData.TryGetValue(Document, out var data) ? data : App.m_docData[Document] = new DocumentData();
 
+        /// <summary>The add-in's handler of that name, to subscribe to a host event as OnStartup subscribes it.</summary>
+        public System.EventHandler<T> Handler<T>(string name) =>
+            (System.EventHandler<T>)System.Delegate.CreateDelegate(typeof(System.EventHandler<T>), App, name);
+
         private void SetPrivate(string field, object value) =>
             typeof(PointStreamApp).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(App, value);
 

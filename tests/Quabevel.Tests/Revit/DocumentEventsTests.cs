@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
@@ -17,7 +16,7 @@ namespace Quabevel.Tests.Revit
         private static (AddIn, View3D) ProjectShowingACloud()
         {
             var addIn = new AddIn();
-            addIn.Host.UIControlledApplication.ViewActivated += Handler<ViewActivatedEventArgs>(addIn, "OnViewActivated");
+            addIn.Host.UIControlledApplication.ViewActivated += addIn.Handler<ViewActivatedEventArgs>("OnViewActivated");
             addIn.Modify("Add point cloud", () =>
                 PointCloudInstance.Create(addIn.Document, PointCloudType.Create(addIn.Document, PointStreamEngine.EngineIdentifier, "scan").Id, Transform.Identity));
             View3D view = new FilteredElementCollector(addIn.Document).OfClass(typeof(View3D)).Cast<View3D>().First();
@@ -29,7 +28,7 @@ namespace Quabevel.Tests.Revit
         public void PrintingAViewThatShowsAQuabevelCloud_AsksFirst_NoCancels()
         {
             var (addIn, view) = ProjectShowingACloud();
-            addIn.Host.UIControlledApplication.ControlledApplication.DocumentPrinting += Handler<DocumentPrintingEventArgs>(addIn, "OnDocumentPrinting");
+            addIn.Host.UIControlledApplication.ControlledApplication.DocumentPrinting += addIn.Handler<DocumentPrintingEventArgs>("OnDocumentPrinting");
             addIn.Host.AnswerDialog(TaskDialogResult.No);
 
             Assert.That(addIn.Host.Print(addIn.Document, new List<ElementId> { view.Id }), Is.False);
@@ -40,8 +39,8 @@ namespace Quabevel.Tests.Revit
         public void ExportingAPdfOfAProjectThatShowsAQuabevelCloud_AsksFirst_NoCancels()
         {
             var (addIn, _) = ProjectShowingACloud();
-            addIn.Host.UIControlledApplication.ControlledApplication.FileExporting += Handler<FileExportingEventArgs>(addIn, "OnFileExporting");
-            addIn.Host.UIControlledApplication.ControlledApplication.FileExported += Handler<FileExportedEventArgs>(addIn, "OnFileExported");
+            addIn.Host.UIControlledApplication.ControlledApplication.FileExporting += addIn.Handler<FileExportingEventArgs>("OnFileExporting");
+            addIn.Host.UIControlledApplication.ControlledApplication.FileExported += addIn.Handler<FileExportedEventArgs>("OnFileExported");
             addIn.Host.AnswerDialog(TaskDialogResult.No);
 
             Assert.That(addIn.Host.Export(addIn.Document, ImportExportFileFormat.PDF), Is.False);
@@ -54,7 +53,7 @@ namespace Quabevel.Tests.Revit
             var addIn = new AddIn();
             // As in Revit, OnStartup subscribes before the project's first view opens: ViewEvents pairs each activated view with its new frame.
             addIn.Host.CloseDocument(addIn.Document);
-            addIn.Host.UIControlledApplication.ViewActivated += Handler<ViewActivatedEventArgs>(addIn, "OnViewActivated");
+            addIn.Host.UIControlledApplication.ViewActivated += addIn.Handler<ViewActivatedEventArgs>("OnViewActivated");
             addIn.Host.OpenDocument(addIn.Document);
             View3D view = new FilteredElementCollector(addIn.Document).OfClass(typeof(View3D)).Cast<View3D>().First();
             addIn.Host.ActivateView(view);
@@ -67,8 +66,5 @@ namespace Quabevel.Tests.Revit
             Assert.That(renderers.ContainsKey(view.Id), Is.False);
             Assert.That(renderers.ContainsKey(addIn.Document.ActiveView.Id), Is.True);
         }
-
-        private static EventHandler<T> Handler<T>(AddIn addIn, string name) =>
-            (EventHandler<T>)Delegate.CreateDelegate(typeof(EventHandler<T>), addIn.App, name);
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
@@ -85,8 +84,8 @@ namespace Quabevel.Tests.Revit
         public void ViewSettings_AreSavedWithTheDocument_AndReadBackPerView(bool saveAs)
         {
             var events = _addIn.Host.UIControlledApplication.ControlledApplication;
-            events.DocumentSaving += (EventHandler<DocumentSavingEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<DocumentSavingEventArgs>), _addIn.App, "OnDocumentSaving");
-            events.DocumentSavingAs += (EventHandler<DocumentSavingAsEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<DocumentSavingAsEventArgs>), _addIn.App, "OnDocumentSavingAs");
+            events.DocumentSaving += _addIn.Handler<DocumentSavingEventArgs>("OnDocumentSaving");
+            events.DocumentSavingAs += _addIn.Handler<DocumentSavingAsEventArgs>("OnDocumentSavingAs");
             View view = _addIn.Document.ActiveView;
             var settings = _addIn.DocumentData.m_renderSettings[view.Id] = new RenderSettings(view);
             settings.Hidden = true;
