@@ -1,6 +1,7 @@
 // Stands in for Revit itself, the host around the Revit API: the actions Revit and its user take that an add-in does not
 // call (loading add-ins, opening documents and views, pressing ribbon buttons, running queued external events, answering
-// picks and dialogs, printing, exporting, saving, closing views). For the host example and tests; not part of the Revit API.
+// picks and dialogs, modelling elements, choosing the PDF export quality, printing, exporting, saving, closing views). For
+// the host example and tests; not part of the Revit API.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -218,6 +219,20 @@ namespace RevitStandIn
                 basePoint.SharedPosition = sharedPosition;
                 basePoint.NoteModified();
             });
+
+        /// <summary>Makes PDF export settings of that quality the document's active ones.</summary>
+        public void SetActivePDFExportSettings(Document document, PDFExportQualityType exportQuality) =>
+            Modify(document, "PDF export settings", () =>
+                document.ActivePDFExportSettings = document.Add(new ExportPDFSettings(document, "PDF " + exportQuality,
+                    new PDFExportOptions { ExportQuality = exportQuality })));
+
+        public static Mesh CreateMesh(IList<XYZ> vertices, IList<int> triangleIndices) => new Mesh(vertices, triangleIndices);
+
+        /// <summary>A solid whose faces are the given triangle meshes.</summary>
+        public static Solid CreateSolid(params Mesh[] faces) => new Solid(faces);
+
+        public static GeometryInstance CreateGeometryInstance(Transform transform, params GeometryObject[] symbolGeometry) =>
+            new GeometryInstance(new GeometryElement(symbolGeometry), transform);
 
         // --- the ribbon ---
 

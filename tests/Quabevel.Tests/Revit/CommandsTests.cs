@@ -78,6 +78,21 @@ namespace Quabevel.Tests.Revit
         }
 
         [Test]
+        public void Tessellate_TheSelectedElementsSolidFacesAndInstanceGeometry_CountsTheirTriangles()
+        {
+            _addIn.Host.UIControlledApplication.ViewActivated += _addIn.Handler<Autodesk.Revit.UI.Events.ViewActivatedEventArgs>("OnViewActivated");
+            _addIn.Host.ActivateView(new FilteredElementCollector(_addIn.Document).OfClass(typeof(View3D)).Cast<View3D>().First());
+            var quad = RevitHost.CreateMesh(new[] { XYZ.Zero, XYZ.BasisX, new XYZ(1, 1, 0), XYZ.BasisY }, new[] { 0, 1, 2, 0, 2, 3 });
+            var triangle = RevitHost.CreateMesh(new[] { XYZ.Zero, XYZ.BasisX, XYZ.BasisY }, new[] { 0, 1, 2 });
+            Element element = _addIn.Host.AddElement(_addIn.Document, BuiltInCategory.OST_GenericModel, new BoundingBoxXYZ(),
+                RevitHost.CreateSolid(quad), RevitHost.CreateGeometryInstance(Transform.CreateTranslation(new XYZ(0, 0, 5)), triangle));
+            _addIn.Host.UIApplication.ActiveUIDocument.Selection.SetElementIds(new List<ElementId> { element.Id });
+
+            Assert.That(_addIn.Host.RunCommand(new TessellateCmd()), Is.EqualTo(Result.Succeeded));
+            Assert.That(_addIn.Host.ShownDialogs.Last().MainInstruction, Is.EqualTo("3 triangles from 1 selected elements"));
+        }
+
+        [Test]
         public void InsertMesh_ReadsAnObjFile_PolygonsAsTriangleFans()
         {
             string path = Path.GetTempFileName();

@@ -48,6 +48,24 @@ namespace Quabevel.Tests.Revit
         }
 
         [Test]
+        public void ExportingAPdfOfAProjectThatShowsAQuabevelCloud_Yes_ReloadsSynchronouslyAtTheChosenQualityUntilExported()
+        {
+            var (addIn, view) = ProjectShowingACloud();
+            var events = addIn.Host.UIControlledApplication.ControlledApplication;
+            events.FileExporting += addIn.Handler<FileExportingEventArgs>("OnFileExporting");
+            events.FileExported += addIn.Handler<FileExportedEventArgs>("OnFileExported");
+            RevitRenderServer server = addIn.DocumentData.m_viewRendererCollection.m_viewRendererDict[view.Id].m_revitRenderServer;
+            (bool, float) whileExporting = default;
+            events.FileExporting += (_, _) => whileExporting = (server.SyncReload, server.m_renderSettings.DpiScale);
+            addIn.Host.SetActivePDFExportSettings(addIn.Document, PDFExportQualityType.DPI300);
+            addIn.Host.AnswerDialog(TaskDialogResult.Yes);
+
+            Assert.That(addIn.Host.Export(addIn.Document, ImportExportFileFormat.PDF), Is.True);
+            Assert.That(whileExporting, Is.EqualTo((true, 300 / 96.0f)));
+            Assert.That((server.SyncReload, server.m_renderSettings.DpiScale), Is.EqualTo((false, 1.0f)));
+        }
+
+        [Test]
         public void ClosingAView_StopsAndDropsItsRenderer()
         {
             var addIn = new AddIn();
