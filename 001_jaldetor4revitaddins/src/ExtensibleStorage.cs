@@ -144,9 +144,9 @@ public class PointCloudPathStorage
         if (!entity.IsValid())
         {
             entity = new Entity(schema);
-            entity.Set<string>(keyPointCloudPath, pointCloudData.PointCloudPath);
-            element.SetEntity(entity);
         }
+        entity.Set<string>(keyPointCloudPath, pointCloudData.PointCloudPath);
+        element.SetEntity(entity);
     }
 
     public void StorePointCloudData(Element element, PointCloudData pointCloudData)
@@ -157,10 +157,10 @@ public class PointCloudPathStorage
         if (!entity.IsValid())
         {
             entity = new Entity(schema);
-            var json = global::Newtonsoft.Json.JsonConvert.SerializeObject(pointCloudData);
-            entity.Set<string>(keyPointCloudDataJson, json);
-            element.SetEntity(entity);
         }
+        var json = global::Newtonsoft.Json.JsonConvert.SerializeObject(pointCloudData);
+        entity.Set<string>(keyPointCloudDataJson, json);
+        element.SetEntity(entity);
 
         // v1 - storing the PointCloudPath only. Used for compatibility with v1 Revit Plugin
         StorePointCloudData_v1(element, pointCloudData);

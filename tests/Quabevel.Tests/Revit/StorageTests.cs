@@ -40,7 +40,7 @@ namespace Quabevel.Tests.Revit
         }
 
         [Test]
-        public void PointCloudData_IsReadBackFromThePointCloudType()
+        public void PointCloudData_IsReadBackFromThePointCloudType_AndReplacedWhenStoredAgain()
         {
             var type = _addIn.Document.GetElement(AddPointCloud().GetTypeId());
             var transform = Transform.CreateTranslation(new XYZ(1, 2, 3));
@@ -51,6 +51,11 @@ namespace Quabevel.Tests.Revit
             Assert.That(data.PointCloudPath, Is.EqualTo("Local|a|b"));
             Assert.That(data.LocalToReferenceTransform.Origin.Z, Is.EqualTo(3));
             Assert.That(data.LocalToReferenceTransform.BasisX.X, Is.EqualTo(1));
+
+            _addIn.Modify("Store again", () => new PointCloudPathStorage().StorePointCloudData(type, new PointCloudData { PointCloudPath = "Local|a|c" }));
+            data = new PointCloudPathStorage().RetrievePointCloudData(type);
+
+            Assert.That((data.PointCloudPath, data.LocalToReferenceTransform), Is.EqualTo(("Local|a|c", (Transform)null)));
         }
 
         [Test]

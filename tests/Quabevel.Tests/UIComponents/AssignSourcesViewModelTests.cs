@@ -123,5 +123,34 @@ namespace Quabevel.Tests.UIComponentsTests
             Assert.That(vm.PointCloudAssignments.Select(pc => pc.PathAssignments.Last().ModelId), Is.EqualTo(new[] { "/b/Scan 1", "/b/Scan 2" }));
             Assert.That(vm.HasChanges, Is.True);
         }
+
+        [Test]
+        public async Task AddNewLocation_ForACloudWithNoLocationYet_FindsNoMatchWithoutAHint()
+        {
+            var vm = Open(("Scan 1", new string[0]));
+            _dialog.Setup(d => d.AskSourceSetup(null, null)).Returns(Source("/b").Object);
+            vm.SelectedPointCloud = vm.PointCloudAssignments[0];
+
+            await vm.AddNewLocationCommand.ExecuteAsync(null);
+
+            _dialog.Verify(d => d.ShowNoMatchesFound());
+            Assert.That(vm.IsProcessing, Is.False);
+        }
+
+        [Test]
+        public async Task RemovePathAssignment_FromTheOtherCloudsToo_ChecksThemAgain()
+        {
+            var (a, b) = (Local("/a"), Local("/b"));
+            var vm = Open(("Scan 1", new[] { PathIn(a, "Scan 1", true), PathIn(b, "Scan 1", true) }),
+                          ("Scan 2", new[] { PathIn(a, "Scan 2", true), PathIn(b, "Scan 2", false) }));
+            await vm.UpdateAsync();
+            _dialog.Setup(d => d.ConfirmRemovePathFromOthers(1)).Returns(true);
+
+            await vm.RemovePathAssignmentCommand.ExecuteAsync(vm.PointCloudAssignments[0].PathAssignments[0]);
+
+            var scan2 = vm.PointCloudAssignments[1];
+            Assert.That((scan2.SelectedAssignment, scan2.Availability), Is.EqualTo((scan2.PathAssignments.Single(), PointCloudAssignment.AvailabilityState.NotAvailable)));
+            Assert.That((vm.Statistics.Available, vm.Statistics.NeedAttention), Is.EqualTo((1, 1)));
+        }
     }
 }

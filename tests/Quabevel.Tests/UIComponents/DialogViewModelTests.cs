@@ -64,6 +64,9 @@ namespace Quabevel.Tests.UIComponentsTests
             var clips = Clips();
             vm.SetItems(clips);
             vm.IsMultiSelectionMode = true;
+            vm.IsMultiSelectionMode = false;
+            Assert.That((vm.SelectedItem, vm.IsAllPointsActive), Is.EqualTo((clips[0], true)));
+            vm.IsMultiSelectionMode = true;
             clips[1].IsActive = clips[2].IsActive = true;
 
             vm.IsMultiSelectionMode = false;

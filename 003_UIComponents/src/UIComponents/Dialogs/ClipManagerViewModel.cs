@@ -259,6 +259,7 @@ namespace UIComponents.Dialogs
                 {
                     foreach (var i in Items)
                         i.IsActive = ReferenceEquals(i, current);
+                    IsAllPointsActive = current?.IsAllPoints ?? false;
                 }
             }
         }

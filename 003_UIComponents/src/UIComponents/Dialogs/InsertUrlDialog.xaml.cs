@@ -81,7 +81,7 @@ namespace UIComponents.Dialogs
                 Mode = mode,
                 PointCloud = Model,
                 Source = Source,
-                UseSpatialReference = false
+                UseSpatialReference = ((sender as MenuItem)?.Parent as ItemsControl)?.Items.OfType<CheckBox>().FirstOrDefault()?.IsChecked == true
             };
             DialogResult = true;
         }
@@ -143,7 +143,7 @@ namespace UIComponents.Dialogs
             if (checkbox != null)
             {
                 var source = Source;
-                if (!source.HasSpatialReference)
+                if (source?.HasSpatialReference != true)
                     menuFlyout.Items.Remove(checkbox);
                 else
                     checkbox.IsChecked = true;

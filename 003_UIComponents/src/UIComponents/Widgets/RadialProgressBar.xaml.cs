@@ -70,7 +70,7 @@ namespace UIComponents
             var center = new Point(width / 2, height / 2);
 
             var radius = new Point(Math.Max(0, center.X - (strokeWidth * 0.5)), Math.Max(0, center.Y - (strokeWidth * 0.5)));
-            double angle = (percentage / 100.0) * 2 * Math.PI;
+            double angle = (Math.Min(percentage, 99.999) / 100.0) * 2 * Math.PI; // a full circle would end where it starts and draw nothing
             PathStart.StartPoint = new Point(Math.Cos(-Math.PI / 2.0) * radius.X + center.X,
                 Math.Sin(-Math.PI / 2.0) * radius.Y + center.Y);
             Arc.Point = new Point(Math.Cos(angle - Math.PI / 2.0) * radius.X + center.X,

@@ -201,7 +201,7 @@ namespace UIComponents.ProjectSources.PointSharePlus
                 var pc = GenerateFromDataset(modelDataset, projectId);
                 if (_modelsCache == null) _modelsCache = new Dictionary<string, PointCloudModel>();
                 _modelsCache[datasetId] = pc;
-                return await CompletePointCloud(pc);
+                return await CompletePointCloud(pc, sync);
             }
             catch {
                 return null;

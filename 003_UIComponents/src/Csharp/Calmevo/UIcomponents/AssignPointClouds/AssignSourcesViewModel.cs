@@ -267,6 +267,7 @@ namespace UIComponents.AssignPointClouds
                     foreach (var entry in otherParent)
                     {
                         entry.pc.PathAssignments.Remove(entry.pa);
+                        await UpdateStatesForPointCloudAsync(entry.pc);
                     }
                 }
 
@@ -349,7 +350,7 @@ namespace UIComponents.AssignPointClouds
         {
             ProjectSource source = _dialogService.AskSourceSetup(selectedPc.TypeId, null);
             // Use the currently selected PathAssignment's model id when providing a hint
-            await InvestigateSource(source, selectedPc.SelectedAssignment.ModelId);
+            await InvestigateSource(source, selectedPc.SelectedAssignment?.ModelId);
         }
 
         private async Task<PathAssignment> ResolveSelectedMatch(ProjectSource source,

@@ -549,6 +549,7 @@ namespace UIComponents.Dialogs.AddSourceWizard
             if(existingSources.FirstOrDefault(s => (s.Config as ProjectSourceLocal.LocalConfig).TargetPath == e.Path) != null)
             {
                 e.Result = PathSourceResult.NotUnique;
+                CanAdvance = false;
                 return;
             }
             CanAdvance = true;
