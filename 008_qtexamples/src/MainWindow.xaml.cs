@@ -164,7 +164,7 @@ public partial class MainWindow : Window
         if (!append)
         {
             _renderer.setAutoAdjustZRange(true);
-            OctreeNodePriorityThreshold.Value = (double)_pointCloud.OctreeNodePriorityThreshold;
+            OctreeNodePriorityThreshold.Value = _pointCloud.OctreeNodePriorityThreshold;
             _renderer.setViewport(_writableBitmap.PixelWidth, _writableBitmap.PixelHeight);
             _renderer.setBackgroundColor(255, 255, 255, 255);
             _renderer.setShowBoundingBoxes(_viewParameters.ShowBoundingBoxes);
@@ -200,7 +200,7 @@ public partial class MainWindow : Window
         if (!append)
         {
             _renderer.setAutoAdjustZRange(true);
-            OctreeNodePriorityThreshold.Value = (double)_pointCloud.OctreeNodePriorityThreshold;
+            OctreeNodePriorityThreshold.Value = _pointCloud.OctreeNodePriorityThreshold;
             _renderer.setViewport(_writableBitmap.PixelWidth, _writableBitmap.PixelHeight);
             _renderer.setBackgroundColor(255, 255, 255, 255);
             _renderer.setShowBoundingBoxes(_viewParameters.ShowBoundingBoxes);
@@ -240,7 +240,7 @@ public partial class MainWindow : Window
 
         if (!append)
         {
-            OctreeNodePriorityThreshold.Value = (double)_pointCloud.OctreeNodePriorityThreshold;
+            OctreeNodePriorityThreshold.Value = _pointCloud.OctreeNodePriorityThreshold;
             _renderer.setViewport(_writableBitmap.PixelWidth, _writableBitmap.PixelHeight);
             _renderer.setBackgroundColor(255, 255, 255, 255);
             _renderer.setShowBoundingBoxes(_viewParameters.ShowBoundingBoxes);
@@ -273,7 +273,7 @@ public partial class MainWindow : Window
 
         if (!append)
         {
-            OctreeNodePriorityThreshold.Value = (double)_pointCloud.OctreeNodePriorityThreshold;
+            OctreeNodePriorityThreshold.Value = _pointCloud.OctreeNodePriorityThreshold;
             _renderer.setViewport(_writableBitmap.PixelWidth, _writableBitmap.PixelHeight);
             _renderer.setBackgroundColor(255, 255, 255, 255);
             _renderer.setShowBoundingBoxes(_viewParameters.ShowBoundingBoxes);
@@ -391,9 +391,9 @@ public partial class MainWindow : Window
 
     private void Rotate(float dx, float dy)
     {
-        double pixelsFor360Degrees = Math.PI * 2.0 / this._writableBitmap.PixelHeight;
-        double phi = -dx * pixelsFor360Degrees;
-        double theta = -dy * pixelsFor360Degrees;
+        double radiansPerPixel = Math.PI * 2.0 / this._writableBitmap.PixelHeight;
+        double phi = -dx * radiansPerPixel;
+        double theta = -dy * radiansPerPixel;
         var right = _renderer.rightDirection();
         var up = _renderer.upDirection();
         _viewParameters.ViewDir = CLI.Vector3.RotateAxisAngle(_viewParameters.ViewDir, right, theta);
@@ -718,7 +718,7 @@ public partial class MainWindow : Window
         dlg.Title = "Save Screenshot";
         dlg.OverwritePrompt = true;
         dlg.Filter = "Png Images|*.png";
-        var result = dlg.ShowDialog();
+        dlg.ShowDialog();
         if (dlg.FileName != "")
             _renderer.writePngImage(dlg.FileName);
     }

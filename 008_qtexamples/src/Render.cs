@@ -6,7 +6,7 @@ using Vector3 = CLI.Vector3;
 
 namespace RenderApp
 {
-    public class MyFilter : IPointFilter
+    public class AllPointsFilter : IPointFilter
     {
         CellTestResult IPointFilter.TestCell(BoundingBox box)
         {
