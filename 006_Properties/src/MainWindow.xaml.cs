@@ -227,7 +227,7 @@ public partial class MainWindow : Window
 
         
     
-    private void MainWindow_OnKeyDown_OnKeyDown(object sender, KeyEventArgs e)
+    private void MainWindow_OnKeyDown(object sender, KeyEventArgs e)
     {
         if (_renderer == null)
             return;
