@@ -168,7 +168,6 @@ namespace PointStreamCLITest
 
             var mockPointFilter = new Mock<CLI.IPointFilter>();
             mockPointFilter.Setup(filter => filter.TestCell(It.IsAny<CLI.BoundingBox>())).Returns((CLI.BoundingBox bbox) => { return TestCell(volume, bbox); });
-            var points = new List<CLI.Vector3>();
 
             mockPointFilter.Setup(filter => filter.TestPoint(It.IsAny<CLI.Vector3>())).Returns((CLI.Vector3 p) =>
             {
