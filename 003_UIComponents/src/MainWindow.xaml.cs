@@ -82,11 +82,11 @@ public partial class MainWindow : Window, IMainWindowDialogService
 
     private void Window_Closed(object sender, EventArgs e)
     {
-        var oldFolderId = Settings.Default.LastSelectedSource;
-        var newFolderId =
+        var oldSourceId = Settings.Default.LastSelectedSource;
+        var newSourceId =
             (SourcesBox.SelectedValue as ProjectSource)?.Uuid ?? "";
-        Settings.Default.LastSelectedSource = newFolderId;
-        if (newFolderId != oldFolderId || Model.SortByDate != Settings.Default.SortPCByDate || Model.ShowAsTiles != Settings.Default.ShowPCAsTiles)
+        Settings.Default.LastSelectedSource = newSourceId;
+        if (newSourceId != oldSourceId || Model.SortByDate != Settings.Default.SortPCByDate || Model.ShowAsTiles != Settings.Default.ShowPCAsTiles)
         {
             Settings.Default.SortPCByDate = Model.SortByDate;
             Settings.Default.ShowPCAsTiles = Model.ShowAsTiles;

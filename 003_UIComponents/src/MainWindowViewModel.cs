@@ -80,13 +80,13 @@ namespace UIComponents
 
 		public void LoadSources()
 		{
-			var settings = ProjectSourcesManager.Instance;
+			var sourcesManager = ProjectSourcesManager.Instance;
 
-			if (!settings.Sources.Any()) settings.ReadSettings();
+			if (!sourcesManager.Sources.Any()) sourcesManager.ReadSettings();
 
 			SourceCancel = new CancellationTokenSource();
 
-			Sources = settings.Sources;
+			Sources = sourcesManager.Sources;
 
 			if (!Sources.Any() && Settings.Default.PointCloudsPath == "")
 				_dialogService.AskSourceSetup(true);
@@ -210,10 +210,10 @@ namespace UIComponents
 
 		private async Task InsertFolder(ProjectFolderModel folder, InsertMode insertMode)
 		{
-			List<PointCloudModel> tmp = await _dialogService.AskFolderSelection(folder, SelectedSource);
-			if (tmp == null) return;
+			List<PointCloudModel> selectedPointClouds = await _dialogService.AskFolderSelection(folder, SelectedSource);
+			if (selectedPointClouds == null) return;
 
-			var pointClouds = tmp.Select(item => new InsertResultType()
+			var pointClouds = selectedPointClouds.Select(item => new InsertResultType()
 			{
 				Mode = InsertMode.OriginToLastPlaced,
 				PointCloud = item,
@@ -289,14 +289,14 @@ namespace UIComponents
 		[RelayCommand]
 		private async Task FolderBack()
 		{
-			var folderBuf = this.Parents.LastOrDefault();
-			if (folderBuf != null)
+			var parentFolder = this.Parents.LastOrDefault();
+			if (parentFolder != null)
 			{
 				SortTerm = "";
 
-				await this.UpdateCurrentFolder(folderBuf);
+				await this.UpdateCurrentFolder(parentFolder);
 
-				this.Parents.Remove(folderBuf);
+				this.Parents.Remove(parentFolder);
 			}
 		}
 
@@ -307,14 +307,14 @@ namespace UIComponents
 
 			SortTerm = "";
 			
-			ProjectFolderModel buf = null;
-			while (Parents.Count > 0 && buf != target)
+			ProjectFolderModel poppedFolder = null;
+			while (Parents.Count > 0 && poppedFolder != target)
 			{
-				buf = Parents.LastOrDefault();
+				poppedFolder = Parents.LastOrDefault();
 				Parents.RemoveAt(Parents.Count - 1);
 			}
 
-			await UpdateCurrentFolder(buf);
+			await UpdateCurrentFolder(poppedFolder);
 		}
 
 		[RelayCommand]

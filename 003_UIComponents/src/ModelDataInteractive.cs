@@ -65,33 +65,33 @@ namespace UIComponents
 
         public static bool RunLoginWindow(ProjectSources.ProjectSource source, string modelId = null)
         {
-            bool smthClosed = false, httpError = false, isLoggedIn = false;
+            bool dialogAccepted = false, httpError = false, isLoggedIn = false;
             if (source is ProjectSources.ICredentialsProjectSource)
             {
                 var login = new PasswordLoginWindow(source, modelId);
-                smthClosed = login.ShowDialog().GetValueOrDefault();
+                dialogAccepted = login.ShowDialog().GetValueOrDefault();
                 httpError = login.HasError;
                 isLoggedIn = ((ProjectSources.ICredentialsProjectSource)source).IsLoggedIn;
             }
             else if (source is ProjectSources.IRemoteProjectSource)
             {
                 var login = new WebViewLoginWindow(source, modelId);
-                smthClosed = login.ShowDialog().GetValueOrDefault();
+                dialogAccepted = login.ShowDialog().GetValueOrDefault();
                 httpError = login.HasError;
                 isLoggedIn = login.IsLoggedIn;
             }
 
-            if (smthClosed && !isLoggedIn)
+            if (dialogAccepted && !isLoggedIn)
             {
                 MessageBox.Show("The login was refused. Please make sure to log in with the same user name that was used to generate this data source.", "Login refused", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
-            if (!smthClosed && httpError)
+            if (!dialogAccepted && httpError)
             {
                 MessageBox.Show("The connection to the data provider could not be established. Please check your internet connection and try again.", "Error connecting", MessageBoxButton.OK, MessageBoxImage.Error);
                 return false;
             }
-            return smthClosed && isLoggedIn;
+            return dialogAccepted && isLoggedIn;
         }
 
         private class LoginCandidate

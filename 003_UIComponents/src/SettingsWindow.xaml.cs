@@ -73,7 +73,7 @@ namespace UIComponents
 
 
 
-        internal static void ui(UIElement element, bool condition) =>
+        internal static void SetVisible(UIElement element, bool condition) =>
     element.Visibility = condition
         ? Visibility.Visible
         : Visibility.Collapsed;
@@ -450,9 +450,9 @@ namespace UIComponents
             // Init Layout options by Product
             var prod = EnvConfig.Product;
 
-            ui(LicenseOptionItem, prod == EnvConfig.ProductType.QuabevelForRevit || prod == EnvConfig.ProductType.QstreamForRevit);
-            ui(UpdateOptionItem, prod == EnvConfig.ProductType.QuabevelForRevit || prod == EnvConfig.ProductType.QstreamForRevit);
-            ui(ConverterOptionItem, prod != EnvConfig.ProductType.QstreamForRevit);
+            SetVisible(LicenseOptionItem, prod == EnvConfig.ProductType.QuabevelForRevit || prod == EnvConfig.ProductType.QstreamForRevit);
+            SetVisible(UpdateOptionItem, prod == EnvConfig.ProductType.QuabevelForRevit || prod == EnvConfig.ProductType.QstreamForRevit);
+            SetVisible(ConverterOptionItem, prod != EnvConfig.ProductType.QstreamForRevit);
 
             DownloadUrl = (Quabevel.EnvConfig.Product) switch
             {

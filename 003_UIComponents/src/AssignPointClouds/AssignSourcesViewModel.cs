@@ -257,14 +257,14 @@ namespace UIComponents.AssignPointClouds
                 await UpdateStatesForPointCloudAsync(parentPc);
 
                 // Find other PCs that use the same source as the current PC
-                var otherParent = PointCloudAssignments.Where(pc => pc != parentPc && pc.PathAssignments.Count > 1)
+                var otherAssignments = PointCloudAssignments.Where(pc => pc != parentPc && pc.PathAssignments.Count > 1)
                     .SelectMany(pc => pc.PathAssignments.Select(pa => (pc, pa)))
                     .Where(entry => entry.pa.Source == sourceModel)
                     .ToList();
 
-                if (otherParent.Count > 0 && _dialogService.ConfirmRemovePathFromOthers(otherParent.Count))
+                if (otherAssignments.Count > 0 && _dialogService.ConfirmRemovePathFromOthers(otherAssignments.Count))
                 {
-                    foreach (var entry in otherParent)
+                    foreach (var entry in otherAssignments)
                     {
                         entry.pc.PathAssignments.Remove(entry.pa);
                         await UpdateStatesForPointCloudAsync(entry.pc);

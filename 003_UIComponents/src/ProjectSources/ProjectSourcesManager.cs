@@ -183,10 +183,10 @@ namespace UIComponents.ProjectSources
             }
 
             string content = File.ReadAllText(SourceSettingsFilePath);
-            List<ConfigEntry> transients = JsonConvert.DeserializeObject<List<ConfigEntry>>(content);
+            List<ConfigEntry> entries = JsonConvert.DeserializeObject<List<ConfigEntry>>(content);
 
             Sources.Clear();
-            foreach (ProjectSource source in transients.Select(e =>
+            foreach (ProjectSource source in entries.Select(e =>
             {
                 ProjectSource target = CreateByConfigType(e.Type);
                 target.Uuid = e.Uuid;

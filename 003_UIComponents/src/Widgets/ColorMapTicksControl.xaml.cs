@@ -119,9 +119,9 @@ namespace UIComponents.Widgets
                 PixelValue = 0
             });
 
-            bool isUpperLowerEqualAndOpposite = MinDistance <= 0 && MaxDistance >= 0;
+            bool spansZero = MinDistance <= 0 && MaxDistance >= 0;
 
-            if (isUpperLowerEqualAndOpposite)
+            if (spansZero)
             {
                 this.UpdateHalfItems(MinDistance, 0);
                 this.UpdateHalfItems(0, MaxDistance);

@@ -335,18 +335,18 @@ namespace UIComponents.ProjectSources.Local
             if (pc != null && pc.State == PointCloudModel.ModelState.Processing)
                 return false;
 
-            var isRefresh = false;
+            var isNewPointCloud = false;
             if (pc == null)
             {
                 pc = new PointCloudModel();
-                isRefresh = true;
+                isNewPointCloud = true;
             }
 
             var success = sync
                 ? ReadFromFolder(path, pc)
                 : await Task.Run(() => ReadFromFolder(path, pc));
             
-            if (success && isRefresh)
+            if (success && isNewPointCloud)
             {
                 mPointClouds.Add(pc);
             }

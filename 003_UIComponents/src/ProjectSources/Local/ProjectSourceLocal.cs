@@ -64,7 +64,7 @@ namespace UIComponents.ProjectSources.Local
       return true;
     }
 
-    protected override void ShutdownInternal(bool a)
+    protected override void ShutdownInternal(bool isHardReset)
     {
       Items.CollectionChanged -= OnItemsChanged;
       _tasksProvider?.Dispose();

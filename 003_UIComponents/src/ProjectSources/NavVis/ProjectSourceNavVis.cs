@@ -203,9 +203,9 @@ namespace UIComponents.ProjectSources.NavVis {
                 InternalId = site.Id.ToString(),
                 StructureId = ""
             };
-            var tmp = Api.siteImageUrl(site.Id, site.ImageFilename);
-            if (tmp != "") {
-                folder.Pic = tmp;
+            var imageUrl = Api.siteImageUrl(site.Id, site.ImageFilename);
+            if (imageUrl != "") {
+                folder.Pic = imageUrl;
             } else {
                 if (site.MapTilesUrlScheme != "" && site.Location.Longitude != 0) {
                     if (site.MapTilesUrlScheme.Contains("${x}") && site.MapTilesUrlScheme.Contains("${y}") && site.MapTilesUrlScheme.Contains("${z}")) {
