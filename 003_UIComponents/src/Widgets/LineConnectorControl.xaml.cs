@@ -183,9 +183,9 @@ namespace UIComponents.Widgets
             {
                 double relativeY = Anchor.TranslatePoint(new Point(0, 0), this).Y + AnchorOffset;
                 double dH = ActualHeight;
-                double anchorY = dH - (double)(RightValue - RightMin) / (RightMax - RightMin) * (dH - 2) - 1;
+                double anchorY = dH - (RightValue - RightMin) / (RightMax - RightMin) * (dH - 2) - 1;
                 double dW = ActualWidth;
-                double centerX = (double)CenterRatio * dW;
+                double centerX = CenterRatio * dW;
 
                 CenterUpperPoint = new Point(centerX, relativeY);
                 CenterLowerPoint = new Point(centerX, anchorY);
@@ -206,7 +206,7 @@ namespace UIComponents.Widgets
                 double relativeX = Anchor.TranslatePoint(new Point(0, 0), this).X + AnchorOffset;
                 double dW = ActualWidth;
                 double dH = ActualHeight;
-                double anchorX = (double)(RightValue - RightMin) / (RightMax - RightMin) * (dW - 2) + 1;
+                double anchorX = (RightValue - RightMin) / (RightMax - RightMin) * (dW - 2) + 1;
                 double centerY = CenterRatio * dH;
 
                 CenterUpperPoint = new Point(relativeX, centerY);
