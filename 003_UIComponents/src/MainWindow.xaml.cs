@@ -117,7 +117,7 @@ public partial class MainWindow : Window, IMainWindowDialogService
 
     private void FileLogSetToWarnButton_Click(object sender, RoutedEventArgs e)
     {
-        Settings.Default.FileLogLevel = 3;
+        Settings.Default.FileLogLevel = (int)CLI.LogLevel.Warn;
         Settings.Default.Save();
         Quabevel.Debugging.UpdateLogState();
     }

@@ -17,8 +17,8 @@ namespace UIComponents.Properties
         public bool ShowPCAsTiles { get; set; } = true;
         public bool SortPCByDate { get; set; }
         public string FileLogPath { get; set; } = "";
-        /// <summary>A CLI.LogLevel (3 = Warn).</summary>
-        public int FileLogLevel { get; set; } = 3;
+        /// <summary>A CLI.LogLevel.</summary>
+        public int FileLogLevel { get; set; } = (int)CLI.LogLevel.Warn;
         public bool FileLogEnabled { get; set; } = true;
         public bool DialogRemoveFailedDoNotShow { get; set; }
         /// <summary>The converter's working folder for intermediates.</summary>
