@@ -161,8 +161,7 @@ namespace UIComponents.AssignPointClouds
                         pathAssignment.Source.State = source.State;
                         if (model == null)
                         {
-                            ProjectSource.SourceState sourceState = source.State;
-                            switch (sourceState)
+                            switch (source.State)
                             {
                                 case ProjectSource.SourceState.LoginNeeded:
                                     pathAssignment.State = AssignmentState.LoginNeeded;

@@ -142,8 +142,7 @@ namespace UIComponents.Dialogs
             var checkbox = menuFlyout.Items.OfType<CheckBox>().FirstOrDefault();
             if (checkbox != null)
             {
-                var source = Source;
-                if (source?.HasSpatialReference != true)
+                if (Source?.HasSpatialReference != true)
                     menuFlyout.Items.Remove(checkbox);
                 else
                     checkbox.IsChecked = true;

@@ -379,9 +379,7 @@ namespace UIComponents.ProjectSources
                 if (string.IsNullOrWhiteSpace(rawPath))
                     continue;
 
-                var result = await GetPointCloudFromSinglePathAsync(rawPath, sync, cancelled);
-
-                var (model, source, extractedPath) = result;
+                var (model, source, extractedPath) = await GetPointCloudFromSinglePathAsync(rawPath, sync, cancelled);
 
                 if (model != null)
                     return (model, source, extractedPath);
@@ -393,10 +391,7 @@ namespace UIComponents.ProjectSources
                     lastPath = extractedPath;
             }
 
-            ProjectSource fallback = lastSource;
-            string fallbackPath = lastPath;
-
-            return (null, fallback, fallbackPath);
+            return (null, lastSource, lastPath);
         }
 
         /// <summary>

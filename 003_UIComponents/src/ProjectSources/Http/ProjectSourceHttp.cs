@@ -206,8 +206,7 @@ namespace UIComponents.ProjectSources.Http {
         }
 
         public override Task<PointCloudModel> FindByModelId(string modelId, bool sync = false) {
-            PointCloudModel model = RootFolder?.Items?.FirstOrDefault(el => el.InternalName == modelId);
-            return Task.FromResult(model);
+            return Task.FromResult(RootFolder?.Items?.FirstOrDefault(el => el.InternalName == modelId));
         }
 
         public override CLI.Location GetLocationObject(PointCloudModel model) {
@@ -267,8 +266,7 @@ namespace UIComponents.ProjectSources.Http {
             if (client == null)
                 return null;
 
-            string loginUrl = client.getLoginUrl();
-            return Uri.TryCreate(loginUrl, UriKind.Absolute, out Uri loginUri) ? loginUri : null;
+            return Uri.TryCreate(client.getLoginUrl(), UriKind.Absolute, out Uri loginUri) ? loginUri : null;
         }
 
         public async Task<bool> WaitForLogin(CancellationToken cancelled) {

@@ -341,9 +341,7 @@ namespace UIComponents.ProjectSources.Local
     {
       if (string.IsNullOrWhiteSpace(hintName) || string.IsNullOrWhiteSpace(modelName))
         return false;
-      var hintTrimmed = hintName.Trim();
-      var modelTrimmed = modelName.Trim();
-      return hintTrimmed == modelTrimmed;
+      return hintName.Trim() == modelName.Trim();
     }
 
     private static string GetModelName(PointCloudModel model)

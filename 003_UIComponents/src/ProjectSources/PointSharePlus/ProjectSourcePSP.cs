@@ -120,8 +120,7 @@ namespace UIComponents.ProjectSources.PointSharePlus
                     LastRequestResult = _api.getMetadataJson(pc.SiteId, pc.InternalName, ref metadataStr);
                 } else {
                     //need to run async to guarantee it is definitely async with respect to the calling thread (GUI)
-                    var ret = await Task.Run(() => _api.getMetadataJson(pc.SiteId, pc.InternalName, ref metadataStr));
-                    LastRequestResult = ret;
+                    LastRequestResult = await Task.Run(() => _api.getMetadataJson(pc.SiteId, pc.InternalName, ref metadataStr));
                 }
             }
             catch {
