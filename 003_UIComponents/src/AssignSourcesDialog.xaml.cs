@@ -91,7 +91,7 @@ namespace UIComponents
             if (selectedAssignment == null || string.IsNullOrWhiteSpace(selectedAssignment.Path))
                 return;
 
-            var (model, source, modelId) = ModelDataInteractive.Get(selectedAssignment.Path);
+            var (model, source, resolvedPath) = ModelDataInteractive.Get(selectedAssignment.Path);
             if (model == null || source == null)
                 return;
 

@@ -21,7 +21,7 @@ using Path = System.IO.Path;
 namespace UIComponents
 {
 	/// <summary>
-	/// ViewModel of MainWindowView.
+	/// ViewModel of MainWindow.
 	/// </summary>
 	public partial class MainWindowViewModel : ObservableObject
 	{
