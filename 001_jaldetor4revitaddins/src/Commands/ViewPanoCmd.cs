@@ -63,7 +63,7 @@ namespace PointStreamRevit
 					TrackedEventsRevit.PanoOpened("Local", "PanoNotFound");
 					return Result.Failed;
 				}
-				// step 3: Create panoramic view.
+				// Create panoramic view.
 				string viewName = panoLoader.Name;
 				Transform t = pickedPanoCamInstance.GetTransform();
 				View3D? panoramicView = null;
