@@ -77,10 +77,10 @@ namespace PointStreamRevit
 					{
 						panoramicView = view as View3D;
 						string basePanoViewName = "Panoramic View (" + viewName + ")";
-						string name_of_panoramic_view = CreateUniqueViewName(uiDoc.Document, basePanoViewName);
-						panoramicView.Name = name_of_panoramic_view;
-						ViewOrientation3D ViewOrientation = panoramicView.GetOrientation();
-						viewOrientation = new ViewOrientation3D(t.Origin, ViewOrientation.UpDirection, ViewOrientation.ForwardDirection);
+						string panoramicViewName = CreateUniqueViewName(uiDoc.Document, basePanoViewName);
+						panoramicView.Name = panoramicViewName;
+						ViewOrientation3D currentOrientation = panoramicView.GetOrientation();
+						viewOrientation = new ViewOrientation3D(t.Origin, currentOrientation.UpDirection, currentOrientation.ForwardDirection);
 						dd.m_panoramicViews[view.Id] = new PanoData { PanoCamData = panoData, DefaultOrientation = viewOrientation };
 						dd.m_viewRendererCollection.SetPanoRenderer(view.Id, panoLoader, viewOrientation);
 
@@ -95,8 +95,8 @@ namespace PointStreamRevit
 					{
 						View3D perspView = View3D.CreatePerspective(uiDoc.Document, (from x in new FilteredElementCollector(uiDoc.Document).OfClass(typeof(ViewFamilyType)).Cast<ViewFamilyType>() where x.ViewFamily == ViewFamily.ThreeDimensional select x).FirstOrDefault().Id);
 						string basePanoViewName = "Panoramic View (" + viewName + ")";
-						string name_of_panoramic_view = CreateUniqueViewName(uiDoc.Document, basePanoViewName);
-						perspView.Name = name_of_panoramic_view;
+						string panoramicViewName = CreateUniqueViewName(uiDoc.Document, basePanoViewName);
+						perspView.Name = panoramicViewName;
 						viewOrientation = new ViewOrientation3D(t.Origin, new XYZ(0.0, 0.0, 1.0), new XYZ(1.0, 0.0, 0.0));
 						dd.m_panoramicViews.Add(perspView.Id, new PanoData { PanoCamData = panoData, DefaultOrientation = viewOrientation });
 						perspView.HideElements(new List<ElementId> { pickedPanoCamInstance.Id });
