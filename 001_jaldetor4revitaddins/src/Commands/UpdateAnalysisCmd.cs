@@ -116,7 +116,7 @@ internal class UpdateAnalysisCmd : IExternalCommand
           if (faceMesh == null) continue; // not triangulatable
 
           bool orientationMatches = face.OrientationMatchesSurfaceOrientation;
-          PrintMeshVertices(faceMesh, orientationMatches);
+          AddMesh(faceMesh, orientationMatches);
         }
 
         return;
@@ -125,7 +125,7 @@ internal class UpdateAnalysisCmd : IExternalCommand
       // Case 2: Direct Mesh objects
       if (geomObj is Mesh mesh)
       {
-        PrintMeshVertices(mesh);
+        AddMesh(mesh);
         return;
       }
 
@@ -138,7 +138,7 @@ internal class UpdateAnalysisCmd : IExternalCommand
       }
     }
 
-    private void PrintMeshVertices(Mesh mesh, bool orientationMatches = true)
+    private void AddMesh(Mesh mesh, bool orientationMatches = true)
     {
       DistributionOfNormals distributionOfNormals = mesh.DistributionOfNormals;
       int numberOfNormals = mesh.NumberOfNormals;
