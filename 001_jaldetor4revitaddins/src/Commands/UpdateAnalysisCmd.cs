@@ -152,7 +152,7 @@ internal class UpdateAnalysisCmd : IExternalCommand
       _vertices.AddRange(mesh.Vertices);
       for (var i = 0; i < numTriangles; i++)
       {
-        MeshTriangle triangle = mesh.get_Triangle((int)i);
+        MeshTriangle triangle = mesh.get_Triangle(i);
 
         _indices.Add(numVertices + (int)triangle.get_Index(0));
         _indices.Add(numVertices + (int)triangle.get_Index(1));
