@@ -171,7 +171,7 @@ public class PointStreamAccess : IPointCloudAccess
             if (m_pointcloud == null)
                 return new Outline(XYZ.Zero, XYZ.Zero);
 
-            return new Outline((XYZ)m_min, (XYZ)m_max);
+            return new Outline(m_min, m_max);
         }
         catch (Exception ex)
         {
@@ -204,7 +204,7 @@ public class PointStreamAccess : IPointCloudAccess
         {
             if (m_pointcloud == null)
                 return XYZ.Zero;
-            return (XYZ)(m_center ?? XYZ.Zero);
+            return m_center ?? XYZ.Zero;
         }
         catch (Exception ex)
         {
