@@ -66,18 +66,18 @@ namespace PointStreamRevit
             ScopedElement sketchPlane = null;
             Document doc = m_uidoc.Document;
             Autodesk.Revit.DB.Plane plane = Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(normal, origin);
-            using (Transaction t4 = new Transaction(doc, m_pickMessage))
+            using (Transaction sketchPlaneTransaction = new Transaction(doc, m_pickMessage))
             {
-                t4.Start();
+                sketchPlaneTransaction.Start();
                 try
                 {
-                    SketchPlane sketchPlane1 = SketchPlane.Create(doc, plane);
-                    doc.ActiveView.SketchPlane = sketchPlane1;
+                    SketchPlane newSketchPlane = SketchPlane.Create(doc, plane);
+                    doc.ActiveView.SketchPlane = newSketchPlane;
                     doc.ActiveView.HideActiveWorkPlane();
-                    sketchPlane = new ScopedElement(sketchPlane1.Id, doc);
-                    t4.Commit();
+                    sketchPlane = new ScopedElement(newSketchPlane.Id, doc);
+                    sketchPlaneTransaction.Commit();
                 }
-                catch (Exception ex) { t4.RollBack(); }
+                catch (Exception ex) { sketchPlaneTransaction.RollBack(); }
             }
 
             return sketchPlane;
@@ -88,20 +88,20 @@ namespace PointStreamRevit
         /// </summary>
         /// <returns>Picked Point excatly on the sketch plane</returns>
         PickResult<XYZ> PickOnSketchPlane() {
-            ScopedElement preTransaction = null;
+            ScopedElement temporarySketchPlane = null;
 
             if (!HasSuitableSketchPlane(out var origin, out var normal))
             {
                 // Create temporary SketchPlane
-                preTransaction = CreateSketchPlane(origin, normal);
-                if (preTransaction == null || preTransaction.ElementId == ElementId.InvalidElementId)
+                temporarySketchPlane = CreateSketchPlane(origin, normal);
+                if (temporarySketchPlane == null || temporarySketchPlane.ElementId == ElementId.InvalidElementId)
                 {
                     // Cancel if something goes wrong creating it
                     return PickResult<XYZ>.Failure(PickFailureReason.NoSketchPlane);
                 }
             }
 
-            using (preTransaction)
+            using (temporarySketchPlane)
             {
                 try
                 {
