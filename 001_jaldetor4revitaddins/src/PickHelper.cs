@@ -156,16 +156,16 @@ namespace PointStreamRevit
         /// <summary>
         /// Allows the user to pick a best-fit plane in the cloud based on a selected point and a tolerance radius.
         /// </summary>
-        /// <param name="tolerance">The fixed window size for the fitting process, is the side length of an octree cell in meter at level 16. Provide a value greater than 0.</param>
+        /// <param name="windowSize">The fixed window size for the fitting process, is the side length of an octree cell in meter at level 16. Provide a value greater than 0.</param>
         /// <param name="inlierThreshold">A point is considered an inlier if the distance between the point and the plane is less than this threshold.</param>
         /// <returns>
         /// A <see cref="CLI.Plane"/> representing the best-fit plane derived from the nearby points.
         /// </returns>
-        public static PickResult<CLI.Plane> PickPlane(uint tolerance, float inlierThreshold, UIDocument uidoc)
+        public static PickResult<CLI.Plane> PickPlane(uint windowSize, float inlierThreshold, UIDocument uidoc)
         {
-            if (tolerance == 0)
+            if (windowSize == 0)
             {
-                throw new System.ArgumentOutOfRangeException(nameof(tolerance), "Fit plane window size must be greater than 0");
+                throw new System.ArgumentOutOfRangeException(nameof(windowSize), "Fit plane window size must be greater than 0");
             }
 
             Document doc = uidoc.Document;
@@ -186,7 +186,7 @@ namespace PointStreamRevit
                 return PickResult<CLI.Plane>.Failure(PickFailureReason.NoPointCloudRenderer);
 
 
-            var plane = pointCloudRenderer.pickPlane(sketchPlanePicked.Result!.ToVector3(), tolerance, inlierThreshold);
+            var plane = pointCloudRenderer.pickPlane(sketchPlanePicked.Result!.ToVector3(), windowSize, inlierThreshold);
             if (plane.HasValue)
                 return PickResult<CLI.Plane>.Success(plane.Value);
             else
