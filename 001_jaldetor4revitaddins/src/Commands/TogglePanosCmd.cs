@@ -64,26 +64,26 @@ internal class PanoCamFilter
   {
     var filteredElementCollector = new FilteredElementCollector(doc);
     filteredElementCollector.OfClass(typeof(ParameterFilterElement));
-    var en = from f in filteredElementCollector.ToElements().OfType<ParameterFilterElement>()
+    var matchingFilters = from f in filteredElementCollector.ToElements().OfType<ParameterFilterElement>()
              where f.Name.Equals(FilterName)
              select f;
-    var filter = en.FirstOrDefault();
+    var filter = matchingFilters.FirstOrDefault();
 
     return filter?.Id ?? ElementId.InvalidElementId;
   }
 
   public static ElementId CreateFilter(Document doc)
   {
-    var catIds = new ElementId(BuiltInCategory.OST_GenericModel);
+    var genericModelCategoryId = new ElementId(BuiltInCategory.OST_GenericModel);
 
-    var id = new List<ElementId> { catIds };
+    var categoryIds = new List<ElementId> { genericModelCategoryId };
 
-    var id2 = new ElementId(BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM);
+    var familyNameParameterId = new ElementId(BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM);
 
-    var parameterRule = ParameterFilterRuleFactory.CreateEqualsRule(id2, Globals.PanoCamFamilySymbolName);
+    var parameterRule = ParameterFilterRuleFactory.CreateEqualsRule(familyNameParameterId, Globals.PanoCamFamilySymbolName);
     var elementParameterFilter = new ElementParameterFilter(parameterRule);
 
-    var filter = ParameterFilterElement.Create(doc, FilterName, id);
+    var filter = ParameterFilterElement.Create(doc, FilterName, categoryIds);
     filter.SetElementFilter(elementParameterFilter);
 
     return filter.Id;
