@@ -56,11 +56,11 @@ namespace PointStreamRevit
 		ExternalEvent m_viewClosingEvent;
 		ViewLoadedEventHandler m_viewLoadedEventHandler;
 		ExternalEvent m_viewLoadedEvent;
-		public Dictionary<object,Tuple<Document, ElementId>> m_contentNames;
+		public Dictionary<object,Tuple<Document, ElementId>> m_observedFrames;
 
 		public ViewEvents()
 		{
-			m_contentNames = new Dictionary<object, Tuple<Document, ElementId>>();
+			m_observedFrames = new Dictionary<object, Tuple<Document, ElementId>>();
 
 			m_viewClosingEventHandler = new ViewClosingEventHandler();
 			m_viewClosingEvent = ExternalEvent.Create(m_viewClosingEventHandler);
@@ -75,9 +75,9 @@ namespace PointStreamRevit
 				List<MFCMDIChildFrameControl> viewCollection = mainWin.getAllViews();
 				foreach (MFCMDIChildFrameControl c in viewCollection)
 				{
-					if (!m_contentNames.Keys.Contains(c))
+					if (!m_observedFrames.Keys.Contains(c))
 					{
-						m_contentNames.Add(c, new Tuple<Document, ElementId>(doc, observedViewId));
+						m_observedFrames.Add(c, new Tuple<Document, ElementId>(doc, observedViewId));
 						c.IsClosing += Child_IsClosing;
 						c.Loaded += Child_Loaded;
 						break; //We can only observe the event of one 360 view, since we can currently not tell, for which 360 view the event was raised. So we must stop here
@@ -87,21 +87,21 @@ namespace PointStreamRevit
 		}
 		public void UnregisterEvents()
 		{
-			foreach (object c in m_contentNames.Keys)
+			foreach (object c in m_observedFrames.Keys)
 			{
 				MFCMDIChildFrameControl cChild = c as MFCMDIChildFrameControl;
 				cChild.IsClosing -= Child_IsClosing;
 				cChild.Loaded -= Child_Loaded;
 			}
-			m_contentNames.Clear();
+			m_observedFrames.Clear();
 		}
 
 		void Child_Loaded(object sender, EventArgs e)
 		{
 			MFCMDIChildFrameControl childFrame = sender as MFCMDIChildFrameControl;
-			if (m_contentNames.Keys.Contains(childFrame))
+			if (m_observedFrames.Keys.Contains(childFrame))
 			{
-				Tuple<Document, ElementId> t = m_contentNames[childFrame];
+				Tuple<Document, ElementId> t = m_observedFrames[childFrame];
 				m_viewLoadedEventHandler.PrepareForNextEvent(t.Item1, t.Item2);
 				m_viewLoadedEvent.Raise();
 			}
@@ -110,12 +110,12 @@ namespace PointStreamRevit
 		void Child_IsClosing(object sender, EventArgs e)
 		{
 			MFCMDIChildFrameControl childFrame = sender as MFCMDIChildFrameControl;
-			if (m_contentNames.Keys.Contains(childFrame))
+			if (m_observedFrames.Keys.Contains(childFrame))
 			{
-				Tuple<Document, ElementId> t = m_contentNames[childFrame];
+				Tuple<Document, ElementId> t = m_observedFrames[childFrame];
 				m_viewClosingEventHandler.PrepareForNextEvent(t.Item1, t.Item2);
 				m_viewClosingEvent.Raise();
-				m_contentNames.Remove(childFrame);
+				m_observedFrames.Remove(childFrame);
 			}
 		}
 	}
