@@ -197,8 +197,8 @@ namespace PointStreamRevit
 			FamilyInstance fi = elem as FamilyInstance;
 			if (fi == null)
 				return false;
-			string familyName = fi.Name;
-			if (familyName != Globals.PanoCamFamilySymbolName)
+			string symbolName = fi.Name;
+			if (symbolName != Globals.PanoCamFamilySymbolName)
 				return false;
 			return true;
 		}
