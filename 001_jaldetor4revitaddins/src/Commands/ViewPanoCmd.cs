@@ -58,7 +58,6 @@ namespace PointStreamRevit
 				CLI.PanoramaLoader panoLoader = CreatePanoLoader(panoData, uiDoc.Document);
 				if (panoLoader == null)
 				{
-					RaiseFailedOpenFileError(panoData.Path);
 					message = "No pano.json file";
 					TrackedEventsRevit.PanoOpened("Local", "PanoNotFound");
 					return Result.Failed;
@@ -129,7 +128,7 @@ namespace PointStreamRevit
 			var pcMDS = PointStreamApp.Instance.GetPointCloudModel(panoCamData.PointCloudInstanceId.ToElementId(), doc, false);
 			if (pcMDS == null)
 			{
-				RaiseFailedOpenFileError("");
+				RaiseFailedOpenFileError(panoCamData.Path);
 				Logging.LoggingSentry.Write("Pano", "State", "SourceNotAvailable");
 				return null;
 			}
@@ -138,11 +137,14 @@ namespace PointStreamRevit
 			var panoModel = ModelDataInteractive.FetchPanoramaModel(ps, pc, panoCamData.Path);
 			if (panoModel == null)
 			{
-				RaiseFailedOpenFileError("");
+				RaiseFailedOpenFileError(panoCamData.Path);
 				Logging.LoggingSentry.Write("Pano", "State", "PointCloudNoPanoFound");
 				return null;
 			}
-			return ModelDataInteractive.GetPanoramaLoader(ps, panoModel);
+			CLI.PanoramaLoader panoLoader = ModelDataInteractive.GetPanoramaLoader(ps, panoModel);
+			if (panoLoader == null)
+				RaiseFailedOpenFileError(panoCamData.Path);
+			return panoLoader;
 		}
 
 		private string CreateUniqueViewName(Document doc, string baseName)
