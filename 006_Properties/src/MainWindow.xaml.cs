@@ -188,7 +188,7 @@ public partial class MainWindow : Window
 
     private void ImageView_OnMouseWheel(object sender, MouseWheelEventArgs e)
     {
-        _fovY += Math.Sign(e.Delta) * 5;
+        _fovY = Math.Clamp(_fovY + Math.Sign(e.Delta) * 5, 5f, 175f);
         _renderer?.setPerspective(_fovY, _zNear, _zFar, _offsetX, _offsetY);
     }
 
@@ -294,25 +294,30 @@ public partial class MainWindow : Window
         GCHandle chunkHandle = GCHandle.Alloc(chunkData, GCHandleType.Pinned);
         IntPtr chunkPtr = chunkHandle.AddrOfPinnedObject();
         
-        using (var writer = new StreamWriter(saveFileDialog.FileName))
+        try
         {
-            int numPoints;
-            while ((numPoints = _renderer.getNextPointChunk(chunkPtr, chunkSize)) > 0)
+            using (var writer = new StreamWriter(saveFileDialog.FileName))
             {
-                for (int i = 0; i < numPoints; i++)
+                int numPoints;
+                while ((numPoints = _renderer.getNextPointChunk(chunkPtr, chunkSize)) > 0)
                 {
-                    var p = chunkData[i];
-                    if (!(p.x > 1000.0f))
+                    for (int i = 0; i < numPoints; i++)
                     {
-                        writer.WriteLine($"{p.x}, {p.y}, {p.z}, {p.r}, {p.g}, {p.b}, {p.a}"); 
+                        var p = chunkData[i];
+                        if (!(p.x > 1000.0f))
+                        {
+                            writer.WriteLine($"{p.x}, {p.y}, {p.z}, {p.r}, {p.g}, {p.b}, {p.a}"); 
+                        }
                     }
                 }
             }
         }
-        
-        chunkHandle.Free();
-        _renderer.resetPointChunkPosition();
-        System.Threading.Thread.CurrentThread.CurrentCulture = currentCultureInfo; 
+        finally
+        {
+            chunkHandle.Free();
+            _renderer.resetPointChunkPosition();
+            System.Threading.Thread.CurrentThread.CurrentCulture = currentCultureInfo; 
+        }
     }
     
     private void ToggleAutomaticAdjustZRange()
