@@ -253,6 +253,7 @@ public partial class MainWindow : Window
             _renderer.setColorizationRange(_viewParameters.ColorStart, _viewParameters.ColorEnd, CLI.ColorMap.Turbo);
             ResetCamera(false);
             _namedViewsCounter = 0;
+            _pointCloudFilePath = null;
         }
 
         _renderer.startAsyncLoading();
@@ -286,6 +287,7 @@ public partial class MainWindow : Window
             _renderer.setColorizationRange(_viewParameters.ColorStart, _viewParameters.ColorEnd, CLI.ColorMap.Turbo);
             ResetCamera(true);
             _namedViewsCounter = 0;
+            _pointCloudFilePath = null;
         }
 
         _renderer.startAsyncLoading();
@@ -780,7 +782,7 @@ public partial class MainWindow : Window
                 if (api.hasVisibilityOctree(site.Id, dataset.Name))
                     potreeHttpsLocationVisibilityOctree = api.visibilityHttpsLocation(site.Id, dataset.Name);
                 LoadPointCloudHttps(potreeHttpsLocation, potreeHttpsLocationVisibilityOctree, false);
-                break;
+                return;
             }
         }
     }
