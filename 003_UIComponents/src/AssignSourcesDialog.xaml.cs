@@ -101,18 +101,15 @@ namespace UIComponents
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            (DataContext as AssignSourcesViewModel)?.CancelOperations();
-
             // Skip confirmation if already confirmed
-            if (_isCloseConfirmed)
-                return;
-
-            if (HasDiscardChangesConfirmed())
+            if (!_isCloseConfirmed && !HasDiscardChangesConfirmed())
             {
-                _isCloseConfirmed = true;
-            }
-            else
                 e.Cancel = true;
+                return;
+            }
+
+            _isCloseConfirmed = true;
+            (DataContext as AssignSourcesViewModel)?.CancelOperations();
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

@@ -293,8 +293,14 @@ namespace UIComponents
                 // Register wait for children
                 NotifyCollectionChangedEventHandler h = (s, e) => this.OnItemsAdded(s, e, insertFolder, dispatcher);
                 folder.Items.CollectionChanged += h;
-                await source.FetchFolderItems(folder, this.CancelLoading.Token, false);
-                folder.Items.CollectionChanged -= h;
+                try
+                {
+                    await source.FetchFolderItems(folder, this.CancelLoading.Token, false);
+                }
+                finally
+                {
+                    folder.Items.CollectionChanged -= h;
+                }
             }
 
             // Load children

@@ -159,11 +159,13 @@ namespace UIComponents
 
 		async partial void OnSelectedSourceChanged(ProjectSource value)
 		{
+			SourceCancel?.Cancel();
 			SourceCancel = new CancellationTokenSource();
 			if (SelectedSource == null) return;
 
 			CurrentFolder = SelectedSource.RootFolder;
 			await SelectedSource.FetchProjectFolders(SourceCancel.Token);
+			if (SelectedSource != value) return;
 			SelectedSource.StartTrackChanges();
 			Parents.Clear();
 
@@ -336,12 +338,12 @@ namespace UIComponents
 			try
 			{
 				source.RemovePointCloud(pc);
+				TrackedEventsUIC.PointCloudDeleted();
 			}
 			catch (Exception e)
 			{
 				_dialogService.RaiseDeleteFailedInfo(pc, e.Message);
 			}
-			TrackedEventsUIC.PointCloudDeleted();
 		}
 
 		[RelayCommand]

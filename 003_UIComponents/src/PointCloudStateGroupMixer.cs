@@ -71,6 +71,6 @@ namespace UIComponents
         {
             obj.SetValue(SortByDateProperty, value);
         }
-        public static bool GetSortByDate(DependencyObject obj) => (bool)obj.GetValue(SortByDateProperty);
+        public static bool GetSortByDate(DependencyObject obj) => (bool?)obj.GetValue(SortByDateProperty) == true;
     }
 }

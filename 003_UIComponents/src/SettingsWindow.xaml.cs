@@ -501,7 +501,7 @@ namespace UIComponents
             if((sender as LocalPathSelector).IsValid)
                 _processingPath = e.Path;
 
-            ConverterSettingsChanged = true;
+            ConverterSettingsChanged = (sender as LocalPathSelector).IsValid;
         }
 
         private void ConverterApplyButton_Click(object sender, RoutedEventArgs e)

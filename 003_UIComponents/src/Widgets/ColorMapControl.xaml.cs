@@ -36,7 +36,7 @@ namespace UIComponents.Widgets
             new PropertyMetadata(new DoubleCollection { }));
         public static readonly DependencyProperty OrientationProperty = DependencyProperty
             .Register("Orientation", typeof(Orientation), typeof(ColorMapControl), 
-            new PropertyMetadata(Orientation.Horizontal));
+            new FrameworkPropertyMetadata(Orientation.Horizontal, FrameworkPropertyMetadataOptions.AffectsRender, OnColorMapChanged));
         public static readonly DependencyProperty IsSymmetricProperty = DependencyProperty
             .Register("IsSymmetric", typeof(bool), typeof(ColorMapControl), 
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender, OnColorMapChanged));
@@ -172,7 +172,7 @@ namespace UIComponents.Widgets
                 for (int j = 0; j < 4; j++)
                 {
                     pixelDataSymmetric[i * 4 + j] = pixelData[(localPixelWidth - i - 1) * 4 + j];
-                    pixelDataSymmetric[(i + pixelWidth - localPixelWidth - 1) * 4 + j] = pixelData[i * 4 + j];
+                    pixelDataSymmetric[(i + pixelWidth - localPixelWidth) * 4 + j] = pixelData[i * 4 + j];
                 }
             }
             return pixelDataSymmetric;

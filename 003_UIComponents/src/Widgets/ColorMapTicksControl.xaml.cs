@@ -119,7 +119,7 @@ namespace UIComponents.Widgets
                 PixelValue = 0
             });
 
-            bool spansZero = MinDistance <= 0 && MaxDistance >= 0;
+            bool spansZero = MinDistance < 0 && MaxDistance > 0;
 
             if (spansZero)
             {

@@ -208,6 +208,9 @@ namespace UIComponents.Widgets
             StepItems = new ObservableCollection<MultiStepProgressItem>();
             InitializeComponent();
             RebuildStepItems();
+            // the steps (a point cloud's task jobs) outlive the window: follow them only while shown
+            Loaded += (s, e) => { UnsubscribeFromSteps(); SubscribeToSteps(Steps as INotifyCollectionChanged); RebuildStepItems(); };
+            Unloaded += (s, e) => UnsubscribeFromSteps();
         }
         #endregion
 

@@ -241,12 +241,12 @@ namespace UIComponents.Dialogs.AddSourceWizard
             {
                 return false;
             }
-            SourceSelected(type);
             var config = ProjectSourceNavVis.ConfigFromIdentifier(identifier);
             if (config == null)
             {
                 return false;
             }
+            SourceSelected(type);
             var navConfig = Source.Config as ProjectSourceNavVis.NavVisConfig;
             navConfig.URL = config.URL;
             navConfig.IsPublic = config.IsPublic;

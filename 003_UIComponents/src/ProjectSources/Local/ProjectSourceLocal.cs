@@ -153,7 +153,7 @@ namespace UIComponents.ProjectSources.Local
         bool success;
         do
         {
-          var converterProcess = new Process { StartInfo = new ProcessStartInfo { FileName = converterPath, Arguments = string.Format("/Q /S /P {0}", (int)Quabevel.EnvConfig.Product) } };
+          using var converterProcess = new Process { StartInfo = new ProcessStartInfo { FileName = converterPath, Arguments = string.Format("/Q /S /P {0}", (int)Quabevel.EnvConfig.Product) } };
           converterProcess.Start();
           var timeout = 5000; // 5 second timeout to start the converter
           var converterStartedSuccessfully = await Task.Run(() =>
